@@ -38,7 +38,7 @@ namespace Zaltatra.Forms.Client
             {
                 // Null when no dirty element is present or it is not a DirtyExtension; both read
                 // as not dirty.
-                DirtyExtension de = FindExtension(DirtyExtension.ELEMENT_NAME, DirtyExtension.NS) as DirtyExtension;
+                DirtyExtension de = FindExtension(FormsConstants.XmlElementDirty, FormsConstants.NSGForms) as DirtyExtension;
                 return ((de == null ? false : de.IsDirty));
             }
         }

@@ -69,14 +69,14 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // With no visibility element present the entry reads as Private.
-                VisibilityExtension ext = FindExtension("visibility", Constants.NS_FDATA) as VisibilityExtension;
+                VisibilityExtension ext = FindExtension("visibility", FormsConstants.NSGForms) as VisibilityExtension;
                 return (ext != null) ? ext.VisibilityValue : Visibility.Private;
             }
             set
             {
                 // A newly created extension is never added to ExtensionElements, so setting the
                 // value on an entry without the element does not change what is serialized.
-                VisibilityExtension ext = FindExtension("visibility", Constants.NS_FDATA) as VisibilityExtension;
+                VisibilityExtension ext = FindExtension("visibility", FormsConstants.NSGForms) as VisibilityExtension;
                 if (ext == null)
                 {
                     ext = new VisibilityExtension();
@@ -93,13 +93,13 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // With no deploy state element present the entry reads as Development.
-                DeployStateExtension ext = FindExtension("deploystate", Constants.NS_FDATA) as DeployStateExtension;
+                DeployStateExtension ext = FindExtension("deploystate", FormsConstants.NSGForms) as DeployStateExtension;
                 return (ext != null) ? ext.DeployStateValue : DeployState.Development;
             }
             set
             {
                 // As with Visibility, a new extension made here is not attached to the entry.
-                DeployStateExtension ext = FindExtension("deploystate", Constants.NS_FDATA) as DeployStateExtension;
+                DeployStateExtension ext = FindExtension("deploystate", FormsConstants.NSGForms) as DeployStateExtension;
                 if (ext == null)
                 {
                     ext = new DeployStateExtension();
@@ -115,11 +115,11 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return GetExtensionValue(Constants.STYLE, Constants.NS_FDATA);
+                return GetExtensionValue(FormsConstants.XmlElementStyle, FormsConstants.NSGForms);
             }
             set
             {
-                SetExtensionValue(Constants.STYLE, Constants.NS_FDATA, value);
+                SetExtensionValue(FormsConstants.XmlElementStyle, FormsConstants.NSGForms, value);
             }
         }
         
@@ -129,11 +129,11 @@ namespace Zaltatra.Forms.Client
         public string ElementName { 
             get
             {
-                return GetExtensionValue(Constants.EXT_ID, Constants.NS_FDATA);
+                return GetExtensionValue(FormsConstants.XmlElementExtId, FormsConstants.NSGForms);
             }
             set
             {
-                SetExtensionValue(Constants.EXT_ID, Constants.NS_FDATA, value);
+                SetExtensionValue(FormsConstants.XmlElementExtId, FormsConstants.NSGForms, value);
             }
         }
 
@@ -144,11 +144,11 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return GetExtensionValue(Constants.OWNER, Constants.NS_FDATA);
+                return GetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms);
             }
             set
             {
-                SetExtensionValue(Constants.OWNER, Constants.NS_FDATA, value);
+                SetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms, value);
             }
         }
 
@@ -184,7 +184,7 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // A missing readOnly value can come back as null, and ToLower would then throw.
-                string value = GetExtensionValue("readOnly", Constants.NS_FDATA);
+                string value = GetExtensionValue("readOnly", FormsConstants.NSGForms);
                 string norm = value.ToLower();
                 return norm == "true";
             }
@@ -192,7 +192,7 @@ namespace Zaltatra.Forms.Client
             {
                 // Stores "true" or "false" in lower case so the getter's comparison matches.
                 string lower = value.ToString().ToLower();
-                SetExtensionValue("readOnly", Constants.NS_FDATA, lower);
+                SetExtensionValue("readOnly", FormsConstants.NSGForms, lower);
             }
         }
 
@@ -202,7 +202,7 @@ namespace Zaltatra.Forms.Client
         public string ApiKey { 
             get
             {
-                return GetExtensionValue(Constants.APIKEY, Constants.NS_FDATA);
+                return GetExtensionValue(FormsConstants.XmlElementApiKey, FormsConstants.NSGForms);
             }
         }
 
@@ -230,7 +230,7 @@ namespace Zaltatra.Forms.Client
                 {
                     throw new NotSupportedException("ControlTypeFeedLink is not supported for Flows");
                 }
-                return Links.FindService(Constants.CONTROLTYPES_LINK, Constants.ATOM_CONTENTTYPE);
+                return Links.FindService(FormsConstants.REL_CONTROLTYPES, FormsConstants.LINKTYPE_ATOM_XML);
             }
         }
 
@@ -249,7 +249,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(Constants.DOCTYPES_LINK, Constants.ATOM_CONTENTTYPE);
+                return Links.FindService(FormsConstants.FeedDocumentType, FormsConstants.LINKTYPE_ATOM_XML);
             }
         }
 
@@ -268,7 +268,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(Constants.FORMS_LINK, Constants.ATOM_CONTENTTYPE);
+                return Links.FindService(FormsConstants.FeedForm, FormsConstants.LINKTYPE_ATOM_XML);
             }
         }
 
@@ -287,7 +287,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(Constants.SUBMISSIONS_LINK, Constants.ATOM_CONTENTTYPE);
+                return Links.FindService(FormsConstants.REL_SUBMISSIONS, FormsConstants.LINKTYPE_ATOM_XML);
             }
         }
 
@@ -295,7 +295,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(Constants.SUBMISSIONS_LINK, Constants.CONTENTTYPE_HTML);
+                return Links.FindService(FormsConstants.REL_SUBMISSIONS, FormsConstants.LINKTYPE_HTML);
             }
         }
 
@@ -303,7 +303,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(Constants.SUBMISSIONS_LINK, Constants.CONTENTTYPE_JAVASCRIPT);
+                return Links.FindService(FormsConstants.REL_SUBMISSIONS, FormsConstants.LINKTYPE_JAVASCRIPT);
             }
         }
 
@@ -314,7 +314,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(Constants.FORMTYPE_LINK, Constants.CONTENTTYPE_HTML);
+                return Links.FindService(FormsConstants.REL_FORMTYPE, FormsConstants.LINKTYPE_HTML);
             }
         }
 
@@ -337,7 +337,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(Constants.SCHEMA_LINK, "application/xml");
+                return Links.FindService(FormsConstants.REL_SCHEMA, "application/xml");
             }
         }
 
@@ -348,7 +348,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(Constants.FORMTYPE_LINK, Constants.CONTENTTYPE_JAVASCRIPT);
+                return Links.FindService(FormsConstants.REL_FORMTYPE, FormsConstants.LINKTYPE_JAVASCRIPT);
             }
         }
 
@@ -359,7 +359,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService("formtype-editor", Constants.CONTENTTYPE_HTML);
+                return Links.FindService("formtype-editor", FormsConstants.LINKTYPE_HTML);
             }
         }
 
@@ -370,7 +370,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService("formtype-editor", Constants.CONTENTTYPE_JAVASCRIPT);
+                return Links.FindService("formtype-editor", FormsConstants.LINKTYPE_JAVASCRIPT);
             }
         }
 
@@ -381,7 +381,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService("formtype-popup", Constants.CONTENTTYPE_HTML);
+                return Links.FindService("formtype-popup", FormsConstants.LINKTYPE_HTML);
             }
         }
 
@@ -405,7 +405,7 @@ namespace Zaltatra.Forms.Client
                 {
                     // Matches the content type without regard to case; links without a type are
                     // skipped.
-                    if (l.Rel == Constants.SNAPSHOT_LINK_REL && l.Type != null && l.Type.ToLower() == contentType.ToLower())
+                    if (l.Rel == FormsConstants.REL_SNAPSHOT && l.Type != null && l.Type.ToLower() == contentType.ToLower())
                     {
                         return l;
                     }
@@ -488,12 +488,12 @@ namespace Zaltatra.Forms.Client
             }
             // Removing any earlier edit value first keeps exactly one edit=true in the parameters,
             // since Add would otherwise append a second value.
-            if (linkParams[Constants.EDIT] != null)
+            if (linkParams[FormsConstants.EditParameter] != null)
             {
-                linkParams.Remove(Constants.EDIT);
+                linkParams.Remove(FormsConstants.EditParameter);
             }
 
-            linkParams.Add(Constants.EDIT,"true");
+            linkParams.Add(FormsConstants.EditParameter,"true");
             Uri returnFormUri = CreateFormInstance(linkParams);
             string editFormId = Util.ExtractFormId(returnFormUri);
             string queryUri = FormFeedLink.AbsoluteUri.ToString();
@@ -580,7 +580,7 @@ namespace Zaltatra.Forms.Client
             AutoLoginUserInfo userInfo = service.UserInfo;
             if (userInfo != null && userInfo.ApiKey != null)
             {
-                linkParams.Add(Constants.APIKEY, userInfo.ApiKey);
+                linkParams.Add(FormsConstants.APIKeyParameter, userInfo.ApiKey);
             }
             Uri formInstanceUri = Util.CreateFormInstance(service, GetFormTypeLink(linkParams), Util.NormalizeParameters(paramList), null, null, null, false, sources);
             service.httpGet(formInstanceUri.ToString());
@@ -667,7 +667,7 @@ namespace Zaltatra.Forms.Client
 
             // The API key is removed from the query before the request is built, and the relative
             // URI is resolved against the service's base URI.
-            uri = Util.StripParameter(uri, Constants.APIKEY);
+            uri = Util.StripParameter(uri, FormsConstants.APIKeyParameter);
             uri = new Uri(((FormsService)Service).BaseUri,uri).AbsoluteUri;
             GDataRequestFactory factory = Service.RequestFactory as GDataGAuthRequestFactory;
             HttpWebRequest webRequest = (HttpWebRequest) WebRequest.Create(uri);
@@ -708,14 +708,14 @@ namespace Zaltatra.Forms.Client
 
         public AtomLink GetFormTypeLink(NameValueCollection linkParams) {
             
-            AtomLink returnLink = Links.FindService(Constants.FORMTYPE_LINK, Constants.CONTENTTYPE_HTML);
+            AtomLink returnLink = Links.FindService(FormsConstants.REL_FORMTYPE, FormsConstants.LINKTYPE_HTML);
 
             // The resize parameter is rewritten into a GET method override and a "_resize" value;
             // the caller's collection is changed in place.
-            if (linkParams != null && linkParams.Get(Constants.RESIZE) != null) {
+            if (linkParams != null && linkParams.Get(FormsConstants.ResizeParameter) != null) {
                 linkParams.Add("_method", "get");
-                linkParams.Add("_resize", linkParams.Get(Constants.RESIZE));
-                linkParams.Remove(Constants.RESIZE);
+                linkParams.Add("_resize", linkParams.Get(FormsConstants.ResizeParameter));
+                linkParams.Remove(FormsConstants.ResizeParameter);
             }
 
             return Util.SetParameters(returnLink, Util.NormalizeParameters(linkParams));

@@ -34,11 +34,11 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return GetExtensionValue(Constants.OWNER, Constants.NS_FDATA);
+                return GetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms);
             }
             set
             {
-                SetExtensionValue(Constants.OWNER, Constants.NS_FDATA, value);
+                SetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms, value);
             }
         }
 

@@ -371,6 +371,8 @@ namespace Zaltatra.Forms.Client
         public const string LINKTYPE_HTML = "text/html";
         public const string LINKTYPE_XML = "text/xml";
         public const string LINKTYPE_ATOM_XML = "application/atom+xml";
+        public const string LINKTYPE_CSV = "text/csv";
+        public const string LINKTYPE_MULTIPART = "multipart/form-data";
 
         #endregion Link Node constants
 
@@ -519,6 +521,18 @@ namespace Zaltatra.Forms.Client
         public const string XmlElementKey4 = "key4";
         public const string XmlElementKey5 = "key5";
         #endregion
+
+        #region Request parameters
+        public const string APIKeyParameter = "apikey";
+        public const string EditParameter = "edit";
+        public const string ResizeParameter = "resize";
+        public const string NotificationEmailAddress = "notificationEmailAddress";
+        /// <summary>
+        /// Start of the multipart boundaries; the clock ticks in hex follow it.
+        /// </summary>
+        public const string Boundary = "---------------------------";
+        #endregion
+
         /// <summary>
         /// Default constructor
         /// </summary>

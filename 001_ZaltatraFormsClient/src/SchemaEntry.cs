@@ -23,7 +23,7 @@ namespace Zaltatra.Forms.Client
         /// Category for schema entries.
         /// </summary>
         public static readonly AtomCategory SCHEMA_CATEGORY =
-            new AtomCategory(FormsNameTable.KIND_SCHEMA, new AtomUri("http://schemas.google.com/g/2005#kind"));
+            new AtomCategory(FormsConstants.Schema, new AtomUri("http://schemas.google.com/g/2005#kind"));
         #endregion
 
         #region Schema_CATEGORY
@@ -32,7 +32,7 @@ namespace Zaltatra.Forms.Client
         /// </summary>
         [Obsolete("This variable will be removed in a future release.  Use SCHEMA_CATEGORY instead")]
         public static readonly AtomCategory Schema_CATEGORY =
-            new AtomCategory(FormsNameTable.KIND_SCHEMA, new AtomUri("http://schemas.google.com/g/2005#kind"));
+            new AtomCategory(FormsConstants.Schema, new AtomUri("http://schemas.google.com/g/2005#kind"));
         #endregion
 
         #endregion
@@ -70,14 +70,13 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                // Reads the owner from the schema extension namespace; a style or submission owner
-                // lives in a different namespace and is not seen here.
-                var value = GetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceSchemaExtensions);
+                // Owners of schemas, styles and submissions share the fdata namespace.
+                var value = GetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms);
                 return value;
             }
             set
             {
-                SetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceSchemaExtensions, value);
+                SetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms, value);
             }
         } 
         #endregion
@@ -112,7 +111,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                SystemExtension ext = FindExtension(FormsNameTable.System, FormsNameTable.XmlNamespaceSystemExtensions) as SystemExtension;
+                SystemExtension ext = FindExtension(FormsConstants.XmlElementSystem, FormsConstants.NSGForms) as SystemExtension;
                 // A missing system element counts as not system.
                 return ext != null && ext.IsSystem;
             }
@@ -129,7 +128,7 @@ namespace Zaltatra.Forms.Client
         {
             // Finds the link with the doctypes relation and Atom media type; the result may be
             // null when the server sends no such link.
-            get { return Links.FindService(FormsNameTable.Doctypes, FormsNameTable.ATOM_TYPE); }
+            get { return Links.FindService(FormsConstants.FeedDocumentType, FormsConstants.LINKTYPE_ATOM_XML); }
         }
         #endregion
 

@@ -42,12 +42,12 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // Null when the feed is not limited to a single application.
-                var value = GetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceSchemaExtensions);
+                var value = GetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms);
                 return value;
             }
             set
             {
-                SetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceSchemaExtensions, value);
+                SetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms, value);
             }
         } 
         #endregion
@@ -81,7 +81,7 @@ namespace Zaltatra.Forms.Client
 			// The new entry is only built locally; it is not sent to the server here.
 			SchemaEntry entry = CreateEntry();
             // A null owner throws here; the owner id is the string form of the application's id.
-            entry.OwnerId = owner.Id.ToString();
+            entry.OwnerId = owner.Id.Uri.ToString();
 			return entry;
         }
 

@@ -24,7 +24,7 @@ namespace Zaltatra.Forms.Client
         /// Category for style entries.
         /// </summary>
         public static readonly AtomCategory STYLE_CATEGORY =
-            new AtomCategory(FormsNameTable.KIND_STYLE, new AtomUri("http://schemas.google.com/g/2005#kind"));
+            new AtomCategory(FormsConstants.Style, new AtomUri("http://schemas.google.com/g/2005#kind"));
 	    #endregion
         #endregion
 
@@ -55,14 +55,13 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                // Style owners use the style extension namespace, separate from schemas and
-                // submissions.
-                var value = GetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceStyleExtensions);
+                // Style owners use the fdata namespace, as schemas and submissions do.
+                var value = GetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms);
                 return value;
             }
             set
             {
-                SetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceStyleExtensions, value);
+                SetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms, value);
             }
         } 
         #endregion

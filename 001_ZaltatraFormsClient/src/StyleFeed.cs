@@ -41,12 +41,12 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // Null when the feed is not filtered to one owner.
-                var value = GetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceStyleExtensions);
+                var value = GetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms);
                 return value;
             }
             set
             {
-                SetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceStyleExtensions, value);
+                SetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms, value);
             }
         } 
         #endregion

@@ -40,7 +40,7 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // A missing error element counts as no error.
-                ErrorExtension ext = FindExtension(FormsNameTable.Error, FormsNameTable.XmlNamespaceSubmissionExtensions) as ErrorExtension;
+                ErrorExtension ext = FindExtension(FormsConstants.XmlElementError, FormsConstants.NSGForms) as ErrorExtension;
                 return ext != null && ext.ErrorExists;
             }
         } 
@@ -50,7 +50,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                ErrorDescriptionExtension ext = FindExtension(FormsNameTable.ErrorDescription, FormsNameTable.XmlNamespaceSubmissionExtensions) as ErrorDescriptionExtension;
+                ErrorDescriptionExtension ext = FindExtension(FormsConstants.XmlElementErrorDescription, FormsConstants.NSGForms) as ErrorDescriptionExtension;
                 // Null when the server sent no error description.
                 return (ext != null) ? ext.ErrorDescription : null;
             }

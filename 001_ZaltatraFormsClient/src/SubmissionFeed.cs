@@ -34,12 +34,12 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // Null when the feed is not filtered to a single form type.
-                var value = GetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceSubmissionExtensions);
+                var value = GetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms);
                 return value;
             }
             set
             {
-                SetExtensionValue(FormsNameTable.Owner, FormsNameTable.XmlNamespaceSubmissionExtensions, value);
+                SetExtensionValue(FormsConstants.XmlElementOwner, FormsConstants.NSGForms, value);
             }
         } 
         #endregion

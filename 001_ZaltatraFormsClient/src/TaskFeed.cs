@@ -28,7 +28,7 @@ namespace Zaltatra.Forms.Client
             {
                 // Looks for an HTML link, not an Atom one, since it points at a page; null when
                 // absent.
-                return Links.FindService(FormsNameTable.TaskList, FormsNameTable.HtmlType);
+                return Links.FindService(FormsConstants.REL_TASKLIST, FormsConstants.LINKTYPE_HTML);
             }
         }
 
@@ -41,7 +41,7 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // HTML link for embedding the task list; null when the server omits it.
-                return Links.FindService(FormsNameTable.TaskListEmbed, FormsNameTable.HtmlType);
+                return Links.FindService(FormsConstants.REL_TASKLIST_EMBED, FormsConstants.LINKTYPE_HTML);
             }
         }
 	}

@@ -23,7 +23,7 @@ namespace Zaltatra.Forms.Client
         /// Category for user entries.
         /// </summary>
         public static readonly AtomCategory USER_CATEGORY =
-            new AtomCategory(FormsNameTable.KIND_USER, new AtomUri("http://schemas.google.com/g/2005#kind"));
+            new AtomCategory(FormsConstants.User, new AtomUri("http://schemas.google.com/g/2005#kind"));
         #endregion
 
         #region User_CATEGORY
@@ -32,7 +32,7 @@ namespace Zaltatra.Forms.Client
         /// </summary>
         [Obsolete("This variable will be removed in a future release.  Use USER_CATEGORY instead")]
         public static readonly AtomCategory User_CATEGORY =
-            new AtomCategory(FormsNameTable.KIND_USER, new AtomUri("http://schemas.google.com/g/2005#kind"));
+            new AtomCategory(FormsConstants.User, new AtomUri("http://schemas.google.com/g/2005#kind"));
         #endregion
 
         #endregion
@@ -66,7 +66,7 @@ namespace Zaltatra.Forms.Client
         public AtomLink ApplicationFeedLink
         {
             // The link may be null when the server does not expose applications for this user.
-            get { return Links.FindService(FormsNameTable.Apps, FormsNameTable.ATOM_TYPE); }
+            get { return Links.FindService(FormsConstants.FeedApplication, FormsConstants.LINKTYPE_ATOM_XML); }
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Zaltatra.Forms.Client
         /// <returns></returns>
         public AtomLink TaskFeedLink
         {
-            get { return Links.FindService(FormsNameTable.Tasks, FormsNameTable.ATOM_TYPE); }
+            get { return Links.FindService(FormsConstants.REL_TASKS, FormsConstants.LINKTYPE_ATOM_XML); }
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Zaltatra.Forms.Client
         /// <returns></returns>
         public AtomLink StyleFeedLink
         {
-            get { return Links.FindService(FormsNameTable.Styles, FormsNameTable.ATOM_TYPE); }
+            get { return Links.FindService(FormsConstants.FeedStyle, FormsConstants.LINKTYPE_ATOM_XML); }
         } 
         #endregion
         #endregion

@@ -43,7 +43,7 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // Overridden to find the link with the plain "post" relation and Atom type.
-                return Links.FindService("post", FormsNameTable.ATOM_TYPE);
+                return Links.FindService("post", FormsConstants.LINKTYPE_ATOM_XML);
             }
         } 
         #endregion
@@ -53,7 +53,7 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // The CSV upload link is matched by its multipart media type.
-                return Links.FindService(FormsNameTable.UsersCsvPost, FormsNameTable.MULTIPART_TYPE);
+                return Links.FindService(FormsConstants.REL_USERS_CSV_POST, FormsConstants.LINKTYPE_MULTIPART);
             }
         }
 
@@ -61,7 +61,7 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                return Links.FindService(FormsNameTable.UsersCsv, FormsNameTable.CSV_TYPE);
+                return Links.FindService(FormsConstants.REL_USERS_CSV, FormsConstants.LINKTYPE_CSV);
             }
         }
 
@@ -71,7 +71,7 @@ namespace Zaltatra.Forms.Client
             string linkUri = FeedCsvLink.AbsoluteUri;
             // The API key is removed from the link because the service adds its own auth key;
             // leaving it would send it twice.
-            linkUri = Util.StripParameter(linkUri, FormsNameTable.APIKeyParameter);
+            linkUri = Util.StripParameter(linkUri, FormsConstants.APIKeyParameter);
 
             // A missing CSV link makes the property above null and this method throw before any
             // request.
@@ -88,14 +88,14 @@ namespace Zaltatra.Forms.Client
             HttpWebRequest req = null;
             //Get the link and strip out the apikey - it is the authKey and will be added if needed
             string linkUri = FeedPostCsvLink.AbsoluteUri;
-            string csvLinkUri = Util.StripParameter(linkUri, FormsNameTable.APIKeyParameter);
+            string csvLinkUri = Util.StripParameter(linkUri, FormsConstants.APIKeyParameter);
 
             req = Util.CreateWebRequest(FormsService, csvLinkUri, "POST");
                         
             MemoryStream ms = new MemoryStream();
             // The boundary ends with the current tick count in hex so it is unlikely to appear
             // inside the CSV data.
-            string boundary = FormsNameTable.Boundary + DateTime.Now.Ticks.ToString("x", CultureInfo.InvariantCulture);
+            string boundary = FormsConstants.Boundary + DateTime.Now.Ticks.ToString("x", CultureInfo.InvariantCulture);
 
             // The leading CRLF before the first boundary acts as an empty preamble, which
             // multipart parsers ignore.
@@ -114,7 +114,7 @@ namespace Zaltatra.Forms.Client
             ms.Write(beginBoundary, 0, beginBoundary.Length);
 
             // do the file header.
-            string formitem = string.Format(fileHeaderTemplate, "usersFile", "usersFile", FormsNameTable.CSV_TYPE);
+            string formitem = string.Format(fileHeaderTemplate, "usersFile", "usersFile", FormsConstants.LINKTYPE_CSV);
             // The header is UTF-8 encoded while the boundary lines are ASCII; both are identical
             // for ASCII text.
             byte[] formitembytes = Encoding.UTF8.GetBytes(formitem);
@@ -141,7 +141,7 @@ namespace Zaltatra.Forms.Client
             ms.SetLength(ms.Length + beginBoundary.Length);
             ms.Write(beginBoundary, 0, beginBoundary.Length);
 
-            formitem = String.Format(paramTemplate, FormsNameTable.NotificationEmailAddress, notificationEmailAddressVal);
+            formitem = String.Format(paramTemplate, FormsConstants.NotificationEmailAddress, notificationEmailAddressVal);
             formitembytes = Encoding.UTF8.GetBytes(formitem);
 
             ms.SetLength(ms.Length + formitembytes.Length);

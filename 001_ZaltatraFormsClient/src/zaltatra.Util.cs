@@ -1121,7 +1121,7 @@ namespace Zaltatra.Forms.Client
             // Clone collection of parameters 
             NameValueCollection tempNams = new NameValueCollection(linkParams);
 
-            AtomLink l = new AtomLink(atomLink.Rel, atomLink.Type);
+            AtomLink l = new AtomLink(atomLink.Type, atomLink.Rel);
             var url = atomLink.HRef.ToString();
             UriBuilder builder = new UriBuilder(atomLink.AbsoluteUri);
             string query = builder.Query;

@@ -39,11 +39,11 @@ namespace Zaltatra.Forms.Client.Tests
         public const String TEST2_DSM_PWD = "test2";
 
         /// <summary>
-        /// Absolute path on the build machine. It is static but not readonly, yet the paths below
-        /// are combined from it once, during type initialization, so assigning it later does not
-        /// move them.
+        /// The Resources folder that the build places beside the test assembly. It is static but
+        /// not readonly, yet the paths below are combined from it once, during type
+        /// initialization, so assigning it later does not move them.
         /// </summary>
-        public static String RESOURCE_DIR = "/workspace/trunk/forms-csharp/Zaltatra.Forms.Client.Tests/Resources";
+        public static String RESOURCE_DIR = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
 
         public static readonly String APPLICATION_FILE = Path.Combine(RESOURCE_DIR, "AzucarSubmissionForm-Samplestore_app.zip");
         public static readonly String APPLICATION0_14116_APP = Path.Combine(RESOURCE_DIR, "14116_Application0_app.zip");

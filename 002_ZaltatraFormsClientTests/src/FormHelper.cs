@@ -138,7 +138,7 @@ namespace Zaltatra.Forms.Client.Tests
         private static AtomLink CreateLink(AtomLink atomLink, Dictionary<string, object> linkParams) {
             AtomLink link = null;
             if(atomLink != null) {
-                link = new AtomLink(atomLink.Rel, atomLink.Type);
+                link = new AtomLink(atomLink.Type, atomLink.Rel);
 
                 string url = atomLink.HRef.ToString();
 

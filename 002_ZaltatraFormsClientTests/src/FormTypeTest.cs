@@ -699,12 +699,12 @@ namespace Zaltatra.Forms.Client.Tests
                 Assert.IsTrue(entry.Kind == "FORM");
                 // DEVELOPMENT is the default before insert and must stay so after it.
                 DeployState state = entry.DeployState;
-                Assert.IsTrue(state == DeployState.DEVELOPMENT);
+                Assert.IsTrue(state == DeployState.Development);
 
                 entry = feed.Insert(entry);
 
                 Assert.IsTrue(entry.Kind == "FORM");
-                Assert.IsTrue(entry.DeployState == DeployState.DEVELOPMENT);
+                Assert.IsTrue(entry.DeployState == DeployState.Development);
             }
             finally
             {
@@ -726,22 +726,22 @@ namespace Zaltatra.Forms.Client.Tests
             {
                 entry.Kind = "FORM";
                 Assert.IsTrue(entry.Kind == "FORM");
-                entry.DeployState = DeployState.DEVELOPMENT;
+                entry.DeployState = DeployState.Development;
 
-                Assert.IsTrue(entry.DeployState == DeployState.DEVELOPMENT);
+                Assert.IsTrue(entry.DeployState == DeployState.Development);
 
                 entry = feed.Insert(entry);
 
                 Assert.IsTrue(entry.Kind == "FORM");
-                Assert.IsTrue(entry.DeployState == DeployState.DEVELOPMENT);
+                Assert.IsTrue(entry.DeployState == DeployState.Development);
 
                 // An entry created in DEVELOPMENT can be moved to PRODUCTION by an update.
-                entry.DeployState = DeployState.PRODUCTION;
+                entry.DeployState = DeployState.Production;
 
                 entry.Update();
                 entry = entry.Self;
 
-                Assert.IsTrue(entry.DeployState == DeployState.PRODUCTION);
+                Assert.IsTrue(entry.DeployState == DeployState.Production);
             }
             finally
             {
@@ -767,14 +767,14 @@ namespace Zaltatra.Forms.Client.Tests
                 // are checked on the result.
                 entry.Visibility = Visibility.Public;
                 Assert.IsTrue(entry.Visibility == Visibility.Public);
-                entry.DeployState = DeployState.PRODUCTION;
+                entry.DeployState = DeployState.Production;
 
-                Assert.IsTrue(entry.DeployState == DeployState.PRODUCTION);
+                Assert.IsTrue(entry.DeployState == DeployState.Production);
 
                 entry = feed.Insert(entry);
 
                 Assert.IsTrue(entry.Kind == "FORM");
-                Assert.IsTrue(entry.DeployState == DeployState.PRODUCTION);
+                Assert.IsTrue(entry.DeployState == DeployState.Production);
             }
             finally
             {
@@ -797,7 +797,7 @@ namespace Zaltatra.Forms.Client.Tests
                 entry.Kind = "FLOW";
                 Assert.IsTrue(entry.Kind == "FLOW");
                 DeployState state = entry.DeployState;
-                Assert.IsTrue(state == DeployState.DEVELOPMENT);
+                Assert.IsTrue(state == DeployState.Development);
 
                 // The entry XML is traced before and after insert, so the two can be compared when
                 // this test fails.
@@ -808,14 +808,14 @@ namespace Zaltatra.Forms.Client.Tests
                 TraceXml(entry);
 
                 Assert.IsTrue(entry.Kind == "FLOW");
-                Assert.IsTrue(entry.DeployState == DeployState.DEVELOPMENT);
+                Assert.IsTrue(entry.DeployState == DeployState.Development);
 
-                entry.DeployState = DeployState.PRODUCTION;
+                entry.DeployState = DeployState.Production;
 
                 entry.Update();
                 entry = entry.Self;
 
-                Assert.IsTrue(entry.DeployState == DeployState.PRODUCTION);
+                Assert.IsTrue(entry.DeployState == DeployState.Production);
             }
             finally
             {
@@ -837,14 +837,14 @@ namespace Zaltatra.Forms.Client.Tests
             {
                 entry.Kind = "FLOW";
                 Assert.IsTrue(entry.Kind == "FLOW");
-                entry.DeployState = DeployState.DEVELOPMENT;
+                entry.DeployState = DeployState.Development;
 
-                Assert.IsTrue(entry.DeployState == DeployState.DEVELOPMENT);
+                Assert.IsTrue(entry.DeployState == DeployState.Development);
 
                 entry = feed.Insert(entry);
 
                 Assert.IsTrue(entry.Kind == "FLOW");
-                Assert.IsTrue(entry.DeployState == DeployState.DEVELOPMENT);
+                Assert.IsTrue(entry.DeployState == DeployState.Development);
             }
             finally
             {
@@ -868,15 +868,15 @@ namespace Zaltatra.Forms.Client.Tests
                 Assert.IsTrue(entry.Kind == "FLOW");
                 entry.Visibility = Visibility.Public;
                 Assert.IsTrue(entry.Visibility == Visibility.Public);
-                entry.DeployState = DeployState.PRODUCTION;
+                entry.DeployState = DeployState.Production;
 
-                Assert.IsTrue(entry.DeployState == DeployState.PRODUCTION);
+                Assert.IsTrue(entry.DeployState == DeployState.Production);
 
                 entry = feed.Insert(entry);
 
                 Assert.IsTrue(entry.Kind == "FLOW");
                 Assert.IsTrue(entry.Visibility == Visibility.Public);
-                Assert.IsTrue(entry.DeployState == DeployState.PRODUCTION);
+                Assert.IsTrue(entry.DeployState == DeployState.Production);
             }
             finally
             {
@@ -1435,7 +1435,7 @@ namespace Zaltatra.Forms.Client.Tests
         {
             FormTypeEntry formType = TestApplication.FormTypeFeed.UploadAndInsertFormType(Constants.DATA_ISSUES_FORM, true);
             FileStream appXmlStream = new FileStream(Constants.DATA_ISSUES_ZALTATRA_XML, FileMode.Open);
-            FileStream formXmlStream = new FileStream(Constants.DATA_ISSUES_VALLARIX_XML, FileMode.Open);
+            FileStream formXmlStream = new FileStream(Constants.DATA_ISSUES_IDATIX_XML, FileMode.Open);
             FileStream signatureStream = new FileStream(Constants.DATA_ISSUES_SIG_TXT, FileMode.Open);
             String url = formType.FormTypeLink.AbsoluteUri;
 
@@ -1502,7 +1502,7 @@ namespace Zaltatra.Forms.Client.Tests
                 customParams.Add("autoLogin", "true");
                 // The admin account logs in on behalf of the test user, so the calls below act as
                 // that user.
-                service.LoginAs(userName, ADMIN_USR, "<admin-password>", true, null, null, null, null, customParams);
+                service.LoginAs(userName, ADMIN_USR, "admin", true, null, null, null, null, customParams);
 
                 Assert.IsNotNull(service.UserInfo);
                 // Only whether an API key exists is written, never its value.

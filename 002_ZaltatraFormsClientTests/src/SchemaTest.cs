@@ -136,7 +136,7 @@ namespace Zaltatra.Forms.Client.Tests
                 String xml = new StreamReader(resp).ReadToEnd();
                 Assert.IsNotNull(xml);
             } finally {
-                SchemaTest.TearDownSchema(se);
+                TearDownSchema(se);
             }
         }
     }

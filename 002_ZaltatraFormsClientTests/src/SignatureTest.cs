@@ -693,7 +693,7 @@ namespace Zaltatra.Forms.Client.Tests
                 {
                     // The form is made publicly visible so the second user can read it. Errors are
                     // swallowed, so the test goes on even when the update fails.
-                    originalFormEntry.Visibility = Visibility.PublicVisibility;
+                    originalFormEntry.Visibility = Visibility.Public;
                     originalFormEntry.Update();
                     // Self re-reads the entry after Update, so the builder below uses the server's
                     // current state.

@@ -143,7 +143,7 @@ namespace Zaltatra.Forms.Client.Tests
         [Test]
         public void TestAdminCsvLinks()
         {
-            FormsService service = new FormsService(BASE_URL);
+            FormsService service = new FormsService(BASE_URL, null);
             try
             {
                 String user = (ADMIN_USR.Split('@'))[0];
@@ -175,7 +175,7 @@ namespace Zaltatra.Forms.Client.Tests
         {
             FileStream file = null;
             FileStream deleteFile = null;
-            FormsService service = new FormsService(BASE_URL);
+            FormsService service = new FormsService(BASE_URL, null);
 
             try
             {
