@@ -343,7 +343,7 @@ namespace Zaltatra.Forms.Client.Tests
             }
         }
 
-        [Test]
+        [Test, Ignore("needs the real server: date and time formatting in the _formTz time zone")]
         public void TestCreateFormInstanceInitViaXmlWithDateTimeFields()
         {
             string appFile = Path.Combine(Constants.RESOURCE_DIR, "TestDateTime_app.zip");

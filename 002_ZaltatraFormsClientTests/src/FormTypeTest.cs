@@ -1148,6 +1148,17 @@ namespace Zaltatra.Forms.Client.Tests
         }
 
         [Test]
+        public void TestFormTypeLinkWithParameters()
+        {
+            NameValueCollection linkParams = new NameValueCollection();
+            linkParams.Add("resize", "true");
+            AtomLink link = TestFormType.GetFormTypeLink(linkParams);
+            AssertLink(link, "formtype");
+            Assert.AreEqual("text/html", link.Type);
+            Assert.IsTrue(link.AbsoluteUri.Contains("_resize=true"));
+        }
+
+        [Test]
         public void TestFormTypeLink()
         {
             AssertLink(TestFormType.FormTypeLink, "formtype");

@@ -19,6 +19,13 @@ namespace Zaltatra.Forms.Client.Tests
         }
 
         [Test]
+        [ExpectedException(typeof(GDataRequestException))]
+        public void TestLoginWrongPassword()
+        {
+            new FormsService(BASE_URL, APP_NAME).Login(TEST1_USR, "not-test1");
+        }
+
+        [Test]
         public void TestLoginAsSelf()
         {
             FormsService service = null;

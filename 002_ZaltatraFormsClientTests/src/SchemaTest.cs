@@ -40,6 +40,12 @@ namespace Zaltatra.Forms.Client.Tests
         }
 
         [Test]
+        public void TestCreateEntryForOwner() {
+            SchemaEntry entry = (SchemaEntry)TestApplication.SchemaFeed.CreateEntry(TestApplication);
+            Assert.AreEqual(TestApplication.Id.Uri.ToString(), entry.OwnerId);
+        }
+
+        [Test]
         public void TestGetSchemaEntry() {
             SchemaEntry se = TestApplication.SetUpSchema(Constants.PURCHASE_ORDER_XSD, null);
             try {

@@ -263,11 +263,6 @@ namespace Google.GData.Client
             return node.NodeType != XmlNodeType.Element;
         }
 
-        internal bool Skip(XmlNode node)
-        {
-            return SkipNode(node);
-        }
-
         /// <summary>Called on save while the root start tag is still open.</summary>
         protected virtual void AddOtherNamespaces(XmlWriter writer)
         {
@@ -412,7 +407,7 @@ namespace Google.GData.Client
             categories.Clear();
             foreach (XmlNode child in node.ChildNodes)
             {
-                if (Skip(child))
+                if (SkipNode(child))
                     continue;
                 if (child.NamespaceURI != NSAtom)
                 {
@@ -577,7 +572,7 @@ namespace Google.GData.Client
             }
             foreach (XmlNode child in root.ChildNodes)
             {
-                if (Skip(child))
+                if (SkipNode(child))
                     continue;
                 if (child.NamespaceURI != NSAtom)
                 {

@@ -11,7 +11,6 @@ namespace Google.GData.Client
 
     public interface IGDataRequest
     {
-        void Execute();
     }
 
     public class GDataRequestException : Exception
@@ -80,6 +79,8 @@ namespace Google.GData.Client
         protected WebRequest Request { get; private set; }
         protected WebResponse Response { get; private set; }
 
+        private byte[] responseBody;
+
         /// <summary>Body sent by Execute, with its content type and slug; none for a GET or DELETE.</summary>
         internal byte[] Body;
         internal string ContentType;
@@ -115,10 +116,6 @@ namespace Google.GData.Client
                 using (Stream s = Request.GetRequestStream())
                     s.Write(Body, 0, Body.Length);
             }
-            else if (type == GDataRequestType.Update)
-            {
-                Request.ContentLength = 0;
-            }
             try
             {
                 Response = Request.GetResponse();
@@ -126,22 +123,31 @@ namespace Google.GData.Client
             catch (WebException e)
             {
                 Response = e.Response;
+                Keep();
                 throw new GDataRequestException("Execution of request failed: " + target + " " + e.Message, e.Response);
             }
+            Keep();
             int status = (int)((HttpWebResponse)Response).StatusCode;
             if (status < 200 || status > 299)
                 throw new GDataRequestException("Execution of request returned " + status + ": " + target, Response);
         }
 
-        /// <summary>The whole response body, read after Execute.</summary>
-        internal MemoryStream ReadResponse()
+        /// <summary>Reads the body and closes the response, which keeps its status and headers.</summary>
+        private void Keep()
         {
+            if (Response == null)
+                return;
             MemoryStream copy = new MemoryStream();
             using (Stream s = Response.GetResponseStream())
                 s.CopyTo(copy);
             Response.Close();
-            copy.Position = 0;
-            return copy;
+            responseBody = copy.ToArray();
+        }
+
+        /// <summary>The whole response body, read after Execute.</summary>
+        internal MemoryStream ReadResponse()
+        {
+            return new MemoryStream(responseBody);
         }
     }
 }

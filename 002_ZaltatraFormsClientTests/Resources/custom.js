@@ -1,0 +1,2 @@
+// custom script
+var greeting = "hello!!";
