@@ -38,8 +38,8 @@ namespace Google.GData.Client
         private readonly CookieContainer cookies = new CookieContainer();
 
         public string UserAgent { get; set; }
-        public bool KeepAlive { get; set; } = true;
-        public IWebProxy Proxy { get; set; }
+        public bool KeepAlive { get; } = true;
+        public IWebProxy Proxy { get; }
 
         /// <summary>Shared by every request of this factory, so the session cookie travels on.</summary>
         public CookieContainer Cookies { get { return cookies; } }

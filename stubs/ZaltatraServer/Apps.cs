@@ -23,10 +23,7 @@ namespace ZaltatraServer
     {
         static App FindApp(Call call, string id)
         {
-            App app = call.Tenant.Apps.Find(a => a.Id == id);
-            if (app == null)
-                throw new HttpError(404, "No application " + id);
-            return app;
+            return Find(call.Tenant.Apps, a => a.Id == id, "application " + id);
         }
 
         static Entry AppEntry(Call call, App app)
@@ -176,10 +173,7 @@ namespace ZaltatraServer
 
         static Schema FindSchema(Call call, string id)
         {
-            Schema schema = call.Tenant.Schemas.FirstOrDefault(s => s.Id == id);
-            if (schema == null)
-                throw new HttpError(404, "No schema " + id);
-            return schema;
+            return Find(call.Tenant.Schemas, s => s.Id == id, "schema " + id);
         }
 
         static Entry SchemaEntry(Call call, Schema schema)
@@ -348,10 +342,7 @@ namespace ZaltatraServer
 
         static Style FindStyle(Call call, string id)
         {
-            Style style = call.Tenant.Styles.Find(s => s.Id == id);
-            if (style == null)
-                throw new HttpError(404, "No style " + id);
-            return style;
+            return Find(call.Tenant.Styles, s => s.Id == id, "style " + id);
         }
 
         /// <summary>

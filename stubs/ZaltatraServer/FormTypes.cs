@@ -20,10 +20,7 @@ namespace ZaltatraServer
 
         static FormType FindFormType(Call call, string id)
         {
-            FormType type = call.Tenant.FormTypes.FirstOrDefault(t => t.Id == id);
-            if (type == null)
-                throw new HttpError(404, "No form type " + id);
-            return type;
+            return Find(call.Tenant.FormTypes, t => t.Id == id, "form type " + id);
         }
 
         static string Page(Call call, FormType type)

@@ -337,10 +337,7 @@ namespace ZaltatraServer
 
         static Submission FindSubmission(Call call, string id)
         {
-            Submission submission = call.Tenant.Submissions.Find(s => s.Id == id);
-            if (submission == null)
-                throw new HttpError(404, "No submission " + id);
-            return submission;
+            return Find(call.Tenant.Submissions, s => s.Id == id, "submission " + id);
         }
 
         /// <summary>The key1..key5 elements: the values of the controls the package marks as keys.</summary>
@@ -392,10 +389,7 @@ namespace ZaltatraServer
 
         static TaskItem FindTask(Call call, string id)
         {
-            TaskItem task = call.Tenant.Tasks.Find(t => t.Id == id);
-            if (task == null)
-                throw new HttpError(404, "No task " + id);
-            return task;
+            return Find(call.Tenant.Tasks, t => t.Id == id, "task " + id);
         }
 
         static Entry TaskEntry(Call call, TaskItem task)

@@ -227,6 +227,15 @@ namespace ZaltatraServer
             Reply(call, 302, "text/plain", "");
         }
 
+        /// <summary>The first item that matches, or Not Found.</summary>
+        static T Find<T>(IEnumerable<T> items, Func<T, bool> match, string what) where T : class
+        {
+            T item = items.FirstOrDefault(match);
+            if (item == null)
+                throw new HttpError(404, "No " + what);
+            return item;
+        }
+
         /// <summary>Refuses a method the feed does not take.</summary>
         static HttpError NotAllowed(Call call)
         {

@@ -196,10 +196,7 @@ namespace ZaltatraServer
         /// <summary>The user named in the parameter, in the caller's tenant.</summary>
         static User FindUser(Call call, string name)
         {
-            User user;
-            if (!call.Tenant.Users.TryGetValue(name, out user))
-                throw new HttpError(404, "No user " + name);
-            return user;
+            return Find(call.Tenant.Users.Values, u => u.Name == name, "user " + name);
         }
     }
 }
