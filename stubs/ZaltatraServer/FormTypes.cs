@@ -297,9 +297,7 @@ namespace ZaltatraServer
                 p[field.Name] = Encoding.UTF8.GetString(field.Data);
             if (p["task"] != null)
             {
-                TaskItem task = FindTask(call, p["task"]);
-                task.Instance.Task = task;
-                Redirect(call, InstanceUrl(call, task.Instance) + "&apikey=" + call.User.ApiKey);
+                Redirect(call, InstanceUrl(call, FindTask(call, p["task"]).Instance) + "&apikey=" + call.User.ApiKey);
                 return;
             }
             Instance instance = new Instance { Id = NextId("i"), Type = type, User = call.User, Edit = p["edit"] == "true" };

@@ -124,7 +124,6 @@ namespace ZaltatraServer
         public List<Doc> Posted = new List<Doc>();
         /// <summary>The creation parameters that stay on the instance's address.</summary>
         public NameValueCollection Settings = new NameValueCollection();
-        public TaskItem Task;
         public DateTime Updated = DateTime.UtcNow;
 
         public string FormId
