@@ -38,8 +38,8 @@ namespace ZaltatraServer
 
     class User
     {
-        public string Name, Password, FirstName, LastName, Email, ApiKey;
-        public bool Admin, Virtual;
+        public string Name, Password, FirstName, LastName, ApiKey;
+        public bool Admin;
         public List<string> Roles = new List<string>();
     }
 

@@ -126,11 +126,10 @@ namespace ZaltatraServer
                 return user;
             if (!(map.ContainsKey("virtual") && true.Equals(map["virtual"])))
                 return null;
-            user = new User { Name = loginAs, Virtual = true };
+            user = new User { Name = loginAs };
             object value;
             if (map.TryGetValue("firstname", out value)) user.FirstName = (string)value;
             if (map.TryGetValue("lastname", out value)) user.LastName = (string)value;
-            if (map.TryGetValue("email", out value)) user.Email = (string)value;
             if (map.TryGetValue("roles", out value)) user.Roles = ((object[])value).Cast<string>().ToList();
             AddUser(call.Tenant, user);
             return user;
