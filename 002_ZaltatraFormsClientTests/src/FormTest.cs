@@ -548,6 +548,18 @@ namespace Zaltatra.Forms.Client.Tests
         }
 
         [Test]
+        public void TestEditingFormEntryWhileUseFormOpen()
+        {
+            // The use instance stays open, so the form feed read back lists it too; TearDown
+            // deletes the form type and with it both instances.
+            TestFormType.CreateFormEntry();
+            FormEntry instance = TestFormType.CreateEditingFormEntry();
+            ControlEntry control = instance.FindControlEntry("TestTextBox");
+            Assert.IsNull(control.GetControlUseLink());
+            Assert.IsNotNull(control.GetControlEditLink());
+        }
+
+        [Test]
         public void TestPrintSubmittedFormInstance()
         {
             FormTypeEntry formType = null;

@@ -162,16 +162,17 @@ namespace ZaltatraServer
         static void Submit(Call call, Instance instance, string next)
         {
             FormType type = instance.Type;
-            call.Tenant.Tasks.RemoveAll(t => t.Instance == instance);
             if (type.Kind == "FLOW" && next != "finish")
             {
                 Activity activity = type.Activities.Find(a => a.Name == next);
                 if (activity == null)
                     throw new HttpError(400, "The flow has no activity " + next);
+                call.Tenant.Tasks.RemoveAll(t => t.Instance == instance);
                 call.Tenant.Tasks.Add(new TaskItem { Id = NextId("t"), User = FindUser(call, activity.User), Instance = instance, State = "PENDING" });
                 Reply(call, 200, "text/plain", "");
                 return;
             }
+            call.Tenant.Tasks.RemoveAll(t => t.Instance == instance);
             Submission submission = new Submission
             {
                 Id = instance.Id,
@@ -270,7 +271,7 @@ namespace ZaltatraServer
             return e;
         }
 
-        /// <summary>api/forms: a form type's instances (formtype parameter, else the caller's); editing ones carry the EDIT category.</summary>
+        /// <summary>api/forms: a form type's instances (formtype parameter, else the caller's), newest first; editing ones carry the EDIT category.</summary>
         static void Forms(Call call, List<string> categories)
         {
             FormType type = call.Param("formtype") != null ? FindFormType(call, call.Param("formtype")) : null;
@@ -278,7 +279,7 @@ namespace ZaltatraServer
             {
                 IEnumerable<Instance> instances = call.Param("id") != null ? call.Tenant.Instances
                     : type != null ? call.Tenant.Instances.Where(i => i.Type == type) : call.Tenant.Instances.Where(i => i.User == call.User);
-                ReplyFeed(call, instances.Select(i => FormEntry(call, i)).ToList(), categories, type == null ? null : type.Id);
+                ReplyFeed(call, instances.Reverse().Select(i => FormEntry(call, i)).ToList(), categories, type == null ? null : type.Id);
             }
             else if (call.Method == "DELETE")
             {

@@ -25,7 +25,8 @@
 //   and those copied into it. A submission holds one XML document per document type (root element
 //   named for it, the form type's element name for "form"; one child per control in form order),
 //   then the files posted at creation that are not named for a document type.
-// - Feeds list their entries oldest first; a page that holds entries links to the next page.
+// - Feeds list their entries oldest first, the forms feed newest first; a page that holds
+//   entries links to the next page.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
