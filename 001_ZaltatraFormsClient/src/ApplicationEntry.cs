@@ -239,6 +239,11 @@ namespace Zaltatra.Forms.Client
           bSuccess = true;
         }
       }
+      finally
+      {
+        if (httpReq.WebResponse != null)
+          httpReq.WebResponse.Close();
+      }
       if (!bSuccess)
       {
         throw new GDataRequestException("Could not delete script using: " + uri);
@@ -256,7 +261,7 @@ namespace Zaltatra.Forms.Client
       string uri = ScriptLink.AbsoluteUri;
       uri = Util.StripParameter(uri, "apikey");
       uri += (uri.Contains("?") ? "&" : "?") + "edit=true&_method=post";
-      FileStream stream = new FileStream(fileName, FileMode.Open);
+      using FileStream stream = new FileStream(fileName, FileMode.Open);
       MediaFileSource media = new MediaFileSource(stream, "script-file", "application/signature; zaltatra-signature=true");
 
       // The cast gives null if the factory is not a GDataGAuthRequestFactory, and then reading
@@ -315,11 +320,12 @@ namespace Zaltatra.Forms.Client
 
       // Write request data to the request stream
       httpReq.ContentLength = requestData.Length;
-      Stream reqStream = httpReq.GetRequestStream();
-      // GetBuffer can be larger than the data, so only Length bytes are sent.
-      reqStream.Write(requestData.GetBuffer(), 0, (int)requestData.Length);
+      using (Stream reqStream = httpReq.GetRequestStream())
+      {
+        // GetBuffer can be larger than the data, so only Length bytes are sent.
+        reqStream.Write(requestData.GetBuffer(), 0, (int)requestData.Length);
+      }
       requestData.Close();
-      reqStream.Close();
 
       HttpWebResponse webResponse = httpReq.GetResponse() as HttpWebResponse;
       try

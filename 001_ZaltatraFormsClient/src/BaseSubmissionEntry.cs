@@ -224,12 +224,17 @@ namespace Zaltatra.Forms.Client
         // create the form instance to be printed
         Uri createFormInstanceUri = CreateFormInstance();
 
-        // print the form to the supplied stream
-        Util.PrintFormInstance(this.FormsService, createFormInstanceUri, outStream);
-
-        // cancel the form (the form is current being edited at this point, so we need
-        // to cancel it.
-        Util.CancelFormInstance(this.FormsService, createFormInstanceUri);
+        try
+        {
+          // print the form to the supplied stream
+          Util.PrintFormInstance(this.FormsService, createFormInstanceUri, outStream);
+        }
+        finally
+        {
+          // cancel the form (the form is current being edited at this point, so we need
+          // to cancel it, even when printing failed.
+          Util.CancelFormInstance(this.FormsService, createFormInstanceUri);
+        }
       }
     }
 

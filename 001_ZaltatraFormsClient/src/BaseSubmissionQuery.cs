@@ -48,6 +48,7 @@ namespace Zaltatra.Forms.Client
 
         protected override void Reset()
         {
+            base.Reset();
             mFilters.Clear();
             mOrderBy = null;
         }

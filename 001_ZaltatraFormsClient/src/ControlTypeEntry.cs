@@ -102,7 +102,7 @@ namespace Zaltatra.Forms.Client
             get
             {
                 string val = GetExtensionValue("readOnly", "http://schemas.zaltatra.com/fdata/2008");
-                string isReadonly = val.ToLower();
+                string isReadonly = val == null ? null : val.ToLower();
                 return (isReadonly == "true");
             }
             set

@@ -395,19 +395,20 @@ namespace Zaltatra.Forms.Client
             if (null == fileName || 0 == fileName.Length)
                 throw new InvalidDataException("missing file name for attachment stream");
 
-            // The key is the file name without its directory, so two attachments with the same
-            // file name replace each other even if their ids differ. The id only goes into the
-            // media source name.
+            // The key is the id with the file name without its directory, so one id can hold
+            // several files, and only the same file under the same id replaces an earlier one.
+            // The id goes into the media source name.
             string shortFileName = Path.GetFileName(fileName);
             if (null == shortFileName || 0 == shortFileName.Length)
                 throw new InvalidDataException("invalid file name for attachment stream");
 
             // id may have "!<formInstanceUniqueId>$<#" which will have to be parsed on the server
             string attId = SOURCE_ATTACHMENT + ":" + id;
+            string key = attId + ":" + shortFileName;
 
             // Remove it if it is already in the list
-            if (sourceList.ContainsKey(shortFileName))
-                sourceList.Remove(shortFileName);
+            if (sourceList.ContainsKey(key))
+                sourceList.Remove(key);
 
             try
             {
@@ -420,7 +421,7 @@ namespace Zaltatra.Forms.Client
                 // ignore errors if the input stream is unseekable
             }
 
-            sourceList.Add(shortFileName, new MediaFileSource(inputStream, attId, ContentType(contentType, shortFileName)));
+            sourceList.Add(key, new MediaFileSource(inputStream, attId, ContentType(contentType, shortFileName)));
 
             return this;
         }
@@ -470,12 +471,12 @@ namespace Zaltatra.Forms.Client
             // build the _data parameter from the data list
             if (dataList.Count > 0)
             {
-                // Each call adds another "_data" value to paramList. Calling a create method twice
-                // on one builder leaves two comma-joined data strings under that key.
+                // Set replaces any "_data" value of an earlier call, so calling a create method
+                // twice on one builder still sends one data string.
                 string dataString = this.BuildDataString(dataList);
                 if (dataString.Length > 0)
                 {
-                    paramList.Add("_data", dataString);
+                    paramList.Set("_data", dataString);
                 }
             }
 
@@ -495,7 +496,7 @@ namespace Zaltatra.Forms.Client
                 string dataString = this.BuildDataString(dataList);
                 if (dataString.Length > 0)
                 {
-                    paramList.Add("_data", dataString);
+                    paramList.Set("_data", dataString);
                 }
             }
 
@@ -515,7 +516,7 @@ namespace Zaltatra.Forms.Client
                 string dataString = this.BuildDataString(dataList);
                 if (dataString.Length > 0)
                 {
-                    paramList.Add("_data", dataString);
+                    paramList.Set("_data", dataString);
                 }
             }
 

@@ -183,9 +183,9 @@ namespace Zaltatra.Forms.Client
         {
             get
             {
-                // A missing readOnly value can come back as null, and ToLower would then throw.
+                // A missing readOnly value can come back as null, which reads as false.
                 string value = GetExtensionValue("readOnly", FormsConstants.NSGForms);
-                string norm = value.ToLower();
+                string norm = value == null ? null : value.ToLower();
                 return norm == "true";
             }
             set
@@ -502,8 +502,8 @@ namespace Zaltatra.Forms.Client
             // its query, for example ".../forms?x=1" becomes ".../forms/-/EDIT|FORM?x=1".
             string editFeedUri = regex.Replace(queryUri, "/-/EDIT|FORM?", 1);
             FormFeed feed = FormsService.GetLinkedFeed<FormFeed, FormEntry, FormQuery>(new AtomLink(editFeedUri));
-            if (feed != null && feed.Entries != null) {
-                // Takes the first entry as the editing form; an empty feed makes this index throw.
+            if (feed != null && feed.Entries != null && feed.Entries.Count > 0) {
+                // Takes the first entry as the editing form; an empty feed gives null.
                 return feed.Entries[0] as FormEntry;
             }
             return null;

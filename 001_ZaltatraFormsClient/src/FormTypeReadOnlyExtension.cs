@@ -40,9 +40,12 @@ namespace Zaltatra.Forms.Client
 
         public override IExtensionElementFactory CreateInstance(XmlNode node, AtomFeedParser parser)
         {
+            // The flag may come as an element with a "value" attribute, or as a node holding its
+            // own value.
+            XmlAttribute value = node.Attributes == null ? null : node.Attributes["value"];
             return new FormTypeReadOnlyExtension
                        {
-                           Value = node.Attributes["value"].Value
+                           Value = value != null ? value.Value : node.InnerText
                        };
         }
     }

@@ -114,7 +114,7 @@ namespace Zaltatra.Forms.Client
             // Sharing the factory's cookie container sends the session cookies from sign-in with
             // these raw requests.
             httpWebRequest.CookieContainer = gf.Cookies;
-            HttpWebResponse webResponse = (HttpWebResponse) httpWebRequest.GetResponse();
+            using HttpWebResponse webResponse = (HttpWebResponse) httpWebRequest.GetResponse();
             if (webResponse.StatusCode != HttpStatusCode.OK)
                 throw new Exception("Failed to get url " + url);
             if (encoding == null)
@@ -134,6 +134,9 @@ namespace Zaltatra.Forms.Client
                     encoding = Encoding.UTF8;
             }
             byte[] buffer = new byte[8192];
+            // One decoder for the whole body keeps a character split between two reads whole.
+            Decoder decoder = encoding.GetDecoder();
+            char[] chars = new char[encoding.GetMaxCharCount(buffer.Length)];
             StringBuilder stringBuilder = new StringBuilder();
             Stream responseStream = webResponse.GetResponseStream();
             int count = 0;
@@ -141,7 +144,7 @@ namespace Zaltatra.Forms.Client
             {
                 count = responseStream.Read(buffer, 0, buffer.Length);
                 if (count != 0)
-                    stringBuilder.Append(encoding.GetString(buffer, 0, count));
+                    stringBuilder.Append(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
             } while (count > 0);
             responseStream.Close();
             webResponse.Close();
@@ -234,17 +237,18 @@ namespace Zaltatra.Forms.Client
             ms.Write(trailer, 0, trailer.Length);
             request.ContentLength = ms.Length;
 
-            Stream requestStream = request.GetRequestStream();
-            // GetBuffer may hold spare capacity beyond Length, so only Length bytes are written.
-            requestStream.Write(ms.GetBuffer(), 0, (int)ms.Length);
+            using (Stream requestStream = request.GetRequestStream())
+            {
+                // GetBuffer may hold spare capacity beyond Length, so only Length bytes are written.
+                requestStream.Write(ms.GetBuffer(), 0, (int)ms.Length);
+            }
             ms.Close();
-            requestStream.Close();
 
             WebResponse webResponse = null;
             try
             {
-                // The result is the Location header, or null when the response has none. Any
-                // failure in getting the response also yields null instead of an exception.
+                // The result is the Location header, or null when the response has none. A
+                // failure in getting the response is thrown to the caller.
                 webResponse = request.GetResponse();
                 string resp = webResponse.Headers["Location"];
                 return resp;
@@ -256,7 +260,7 @@ namespace Zaltatra.Forms.Client
                     webResponse.Close();
                     webResponse = null;
                 }
-                return null;
+                throw;
             }
             finally
             {
@@ -390,7 +394,9 @@ namespace Zaltatra.Forms.Client
             finally
             {
                 // A new factory is installed even when the logout call throws. This drops the
-                // stored token and cookies either way.
+                // stored token and cookies either way, and the response is closed.
+                if (request.WebResponse != null)
+                    request.WebResponse.Close();
                 RequestFactory = new ZaltatraRequestFactory(this.applicationName);
             }
         }
@@ -422,8 +428,8 @@ namespace Zaltatra.Forms.Client
             }
             else if (content.Content != null)
             {
-                // Inline content is returned as ASCII bytes.
-                return new MemoryStream(Encoding.ASCII.GetBytes(content.Content));
+                // Inline content is returned as UTF-8 bytes.
+                return new MemoryStream(Encoding.UTF8.GetBytes(content.Content));
             }
             else
             {
@@ -811,7 +817,7 @@ namespace Zaltatra.Forms.Client
                 return new StyleFeed(uriToUse, this);
             }
             // Any path that matches no known API segment ends up here.
-            throw new ArgumentNullException("Cannot create feed, uri is unexpected: " + uriToUse);
+            throw new ArgumentException("Cannot create feed, uri is unexpected: " + uriToUse);
 		}
 
         protected AutoLoginUserInfo GetAutoLoginUserInfo(String tenantId)
@@ -820,12 +826,20 @@ namespace Zaltatra.Forms.Client
             // The tenant's API root is queried with the freshly set credentials. Its response
             // yields the signed-in user's details.
             ZaltatraRequest request = RequestFactory.CreateRequest(GDataRequestType.Query, new Uri(baseUri, "tn/" + tenantId + "/api")) as ZaltatraRequest;
-            request.Execute();
-            AutoLoginUserInfo userInfo = new AutoLoginUserInfo(request.WebResponse);
-            // The CSRF key is read from a response header on each sign-in. It is null when the
-            // server does not send that header.
-            this.csrfSecretKey = request.WebResponse.Headers["zaltatra.csrf.secret.key"];
-            return userInfo;
+            try
+            {
+                request.Execute();
+                AutoLoginUserInfo userInfo = new AutoLoginUserInfo(request.WebResponse);
+                // The CSRF key is read from a response header on each sign-in. It is null when the
+                // server does not send that header.
+                this.csrfSecretKey = request.WebResponse.Headers["zaltatra.csrf.secret.key"];
+                return userInfo;
+            }
+            finally
+            {
+                if (request.WebResponse != null)
+                    request.WebResponse.Close();
+            }
         }
     }
 }

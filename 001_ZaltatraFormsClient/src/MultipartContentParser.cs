@@ -135,6 +135,11 @@ namespace Zaltatra.Forms.Client
             // an empty string.
             string s = name + "=\"";
             int start = CultureInfo.InvariantCulture.CompareInfo.IndexOf(l, s, pos, CompareOptions.IgnoreCase);
+            // A match that ends a longer attribute name, such as "name" in "filename", is skipped.
+            while (start > 0 && char.IsLetterOrDigit(l[start - 1]))
+            {
+                start = CultureInfo.InvariantCulture.CompareInfo.IndexOf(l, s, start + 1, CompareOptions.IgnoreCase);
+            }
             if (start < 0)
             {
                 return null;
@@ -189,8 +194,6 @@ namespace Zaltatra.Forms.Client
                             _partContentDispositionType = h.Substring(c + 1, dispoStart - c - 1).Trim();
                         }
                         _partName = ExtractValueFromContentDispositionHeader(h, c + 1, "name");
-                        // Searching for "name=" would also hit inside "filename=", so a header
-                        // listing filename before name can give the file name as the part name.
                         _partFilename = ExtractValueFromContentDispositionHeader(h, c + 1, "filename");
                     }
                     else if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
@@ -248,13 +251,14 @@ namespace Zaltatra.Forms.Client
                 if (AtBoundaryLine())
                 {
                     // The line break before the boundary belongs to the delimiter, so CR and LF
-                    // are trimmed off the data end; an empty part gives length 0.
+                    // are trimmed off the data end, but never before its start; an empty part
+                    // gives length 0.
                     int end = _lineStart - 1;
-                    if (_data[end] == '\n')
+                    if (end >= _partDataStart && _data[end] == '\n')
                     {
                         end--;
                     }
-                    if (_data[end] == '\r')
+                    if (end >= _partDataStart && _data[end] == '\r')
                     {
                         end--;
                     }

@@ -155,11 +155,12 @@ namespace Zaltatra.Forms.Client
             // The whole body is buffered first so the exact Content-Length is known before the
             // request stream opens.
             req.ContentLength = ms.Length;
-            Stream s = req.GetRequestStream();
-            // GetBuffer may be longer than the data, so only ms.Length bytes are written.
-            s.Write(ms.GetBuffer(), 0, (int) ms.Length);
+            using (Stream s = req.GetRequestStream())
+            {
+                // GetBuffer may be longer than the data, so only ms.Length bytes are written.
+                s.Write(ms.GetBuffer(), 0, (int) ms.Length);
+            }
             ms.Close();
-            s.Close();
 
             HttpWebResponse res = null;
             try

@@ -190,12 +190,13 @@ namespace Zaltatra.Forms.Client
             // The whole body is held in memory first so that ContentLength is exact before the
             // request stream is opened.
             webRequest.ContentLength = postData.Length;
-            Stream stream = webRequest.GetRequestStream();
-            // GetBuffer can return a buffer longer than the data written, so only the first Length
-            // bytes are sent.
-            stream.Write(postData.GetBuffer(), 0, (int)postData.Length);
+            using (Stream stream = webRequest.GetRequestStream())
+            {
+                // GetBuffer can return a buffer longer than the data written, so only the first
+                // Length bytes are sent.
+                stream.Write(postData.GetBuffer(), 0, (int)postData.Length);
+            }
             postData.Close();
-            stream.Close();
             
             WebResponse webResponse = null;
             try
@@ -213,7 +214,7 @@ namespace Zaltatra.Forms.Client
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine(ex);
-                return null;
+                throw;
             }
             finally
             {
@@ -278,9 +279,12 @@ namespace Zaltatra.Forms.Client
                 newUri = new Uri(service.BaseUri, url);
             }
 
-            // The print parameters are always appended with "&", so the instance URI is expected
-            // to already carry a query string.
-            formInstanceUri = new Uri(newUri.AbsoluteUri + "&print=true&format=pdf");
+            string sep = "&";
+            if (!newUri.AbsoluteUri.Contains("?"))
+            {
+                sep = "?";
+            }
+            formInstanceUri = new Uri(newUri.AbsoluteUri + sep + "print=true&format=pdf");
             var webRequest = CreateWebRequest(service, formInstanceUri.AbsoluteUri, "POST");
             // Only a 200 response is copied to outStream. Any other success status leaves
             // outStream untouched, and the stream is not rewound or closed here.
@@ -607,18 +611,17 @@ namespace Zaltatra.Forms.Client
                 StringBuilder buf = new StringBuilder();
                 foreach (string v in values)
                 {
-                    // Single quotes are escaped, but double quotes and backslashes pass through
-                    // unchanged inside the double-quoted JSON strings.
-                    string val = v.Replace("'", "\\'");
-                    buf.AppendFormat("\"{0}\",", val);                                        
+                    // Each value is written as a JSON string, with its quotes and backslashes
+                    // escaped.
+                    buf.AppendFormat("{0},", GetJsonString(v));
                 }
                 // Removes the comma left after the last value; the list is known to be non-empty
                 // here.
                 buf.Length -= 1;
                 state = string.Format("{{\"csrf_secret_key\":\"{0}\",\"value\":[{1}]}}",service.CsrfSecretKey, buf);
             }
-            // This state is URL-encoded, whereas ClickControl and UpdateControlState insert their
-            // JSON into the URI unencoded.
+            // This state is URL-encoded, as in UpdateControlState, whereas ClickControl inserts its
+            // fixed JSON into the URI unencoded.
             string encodedStr = HttpUtility.UrlEncode(state, Encoding.UTF8);
             newUri = new Uri(string.Format("{0}{1}_method=put&_valueUpdate=true&state={2}", newUri.AbsoluteUri, sep, encodedStr));
             
@@ -683,8 +686,7 @@ namespace Zaltatra.Forms.Client
             // throws if the dictionary already holds "csrf_secret_key".
             state.Add("csrf_secret_key", service.CsrfSecretKey);
             string stateJson = GetJsonString(state);
-            byte[] encbuff = Encoding.UTF8.GetBytes(stateJson);  
-            string encodedStr = Encoding.UTF8.GetString(encbuff);
+            string encodedStr = HttpUtility.UrlEncode(stateJson, Encoding.UTF8);
             newUri = new Uri(string.Format("{0}{1}edit=true&_method=put&state={2}", newUri.AbsoluteUri, sep, encodedStr));
             
             var webRequest = CreateWebRequest(service, newUri.AbsoluteUri, "POST");
@@ -772,9 +774,8 @@ namespace Zaltatra.Forms.Client
             {
                 return url.Substring(0, index);
             }
-            // Kept values are URL-encoded again here, so values that were already percent-encoded
-            // in the URL get encoded a second time.
-            string params_ = GetQueryParameters(dict, true);
+            // Kept values are already URL-encoded in the URL, so they are written back unchanged.
+            string params_ = GetQueryParameters(dict, false);
             return url.Substring(0, index + 1) + params_;
         }
 
@@ -1132,14 +1133,14 @@ namespace Zaltatra.Forms.Client
                     query = query.Substring(1);
                 }
                 // Add any parameters in the query that were not being sent
-                string[] parameters = query.Split('&');
+                string[] parameters = query.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string param in parameters)
                 {
-                    // Every query part must contain "=", because pair[1] is read without a length
-                    // check.
+                    // A query part with no "=" gets an empty value. Link values are decoded here,
+                    // because BuildQueryString encodes every value once.
                     string[] pair = param.Split(new char[] { '=' }, 2);
                     string name = pair[0];
-                    string value = pair[1];
+                    string value = pair.Length > 1 ? HttpUtility.UrlDecode(pair[1], Encoding.UTF8) : string.Empty;
                     // A parameter passed by the caller overrides one of the same name already in
                     // the link. Link parameters the caller did not pass are kept.
                     if (tempNams.Get(name) == null)
@@ -1149,10 +1150,9 @@ namespace Zaltatra.Forms.Client
                 }
                 if (tempNams.Count > 0)
                 {
-                    // The old query text is replaced wherever it occurs in the href string. The
-                    // returned link has only Rel, Type and HRef; if the link had no query, its
-                    // HRef is never set.
-                    string newSpec = url.Replace(query, BuildQueryString(tempNams, true));
+                    // The old query text is replaced wherever it occurs in the href string; a link
+                    // with no query gets one. The returned link has only Rel, Type and HRef.
+                    string newSpec = query.Length > 0 ? url.Replace(query, BuildQueryString(tempNams, true)) : url + "?" + BuildQueryString(tempNams, true);
                     l.HRef = new AtomUri(newSpec);
                 }
             }

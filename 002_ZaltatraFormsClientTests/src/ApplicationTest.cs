@@ -431,13 +431,17 @@ namespace Zaltatra.Forms.Client.Tests
 
                 var stream = Service.QueryContent(entry.Content);
                 Assert.IsNotNull(stream);
-                string content = new StreamReader(stream).ReadToEnd();
-                Assert.IsFalse(string.IsNullOrEmpty(content));
+                using (var reader = new StreamReader(stream))
+                {
+                    string content = reader.ReadToEnd();
+                    Assert.IsFalse(string.IsNullOrEmpty(content));
+                }
 
                 stream = Service.QueryContent(entry.Content);
                 Assert.IsNotNull(stream);
                 // Needs a second query because the first stream has already been read to the end.
                 // The target directory must exist on the test machine.
+                using (stream)
                 using (var writer = File.Create(@"C:\temp\TestQueryContent.txt"))
                 {
                     stream.CopyTo(writer);
@@ -604,9 +608,11 @@ namespace Zaltatra.Forms.Client.Tests
 
             Stream stream = TestApplication.GetScript();
             Assert.NotNull(stream);
-            var sr = new StreamReader(stream);
-            string script = sr.ReadToEnd();
-            Assert.IsTrue(string.IsNullOrEmpty(script));
+            using (var sr = new StreamReader(stream))
+            {
+                string script = sr.ReadToEnd();
+                Assert.IsTrue(string.IsNullOrEmpty(script));
+            }
         }
     }
 }

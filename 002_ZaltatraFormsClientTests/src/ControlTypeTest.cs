@@ -138,8 +138,8 @@ namespace Zaltatra.Forms.Client.Tests
                 typeEntry = TestApplication.FormTypeFeed.UploadAndInsertFormType(
                     Constants.TEST_CONTROL_TYPE_SIMPLE_FORM_ZIP, true);
 
-                //Get our query
-                ControlTypeQuery query = this.Service.CreateControlTypeQuery();
+                //Get our query, for the control types of the uploaded form type
+                ControlTypeQuery query = this.Service.CreateControlTypeQuery(typeEntry.ControlTypeFeedLink.HRef.ToString());
 
                 //And run it
                 ControlTypeFeed feed = this.Service.Query(query);

@@ -34,6 +34,9 @@ namespace Zaltatra.Forms.Client.Tests
             
             // Returns null when atomLink is null, so the link.HRef below throws in that case.
             AtomLink link = CreateLink(atomLink, linkParams);
+            if (noApiKey) {
+                link.HRef = new AtomUri(Util.StripParameter(link.HRef.ToString(), "apikey"));
+            }
             
             Uri url =  new Uri(baseUri, link.HRef.ToString());
             
@@ -54,7 +57,8 @@ namespace Zaltatra.Forms.Client.Tests
             }
             
             if(cookies !=null && cookies.Count > 0) {
-                // This throws unless a CookieContainer has been set on the request first.
+                // A fresh request has no CookieContainer, so one is set before the cookies go in.
+                request.CookieContainer = new CookieContainer();
                 request.CookieContainer.Add(cookies);
             }
             
@@ -132,8 +136,9 @@ namespace Zaltatra.Forms.Client.Tests
         }
         
         /// <summary>
-        /// Copies the link and keeps only the first value of each repeated query parameter.
-        /// linkParams is not read here.
+        /// Copies the link with linkParams added to its query. A parameter in linkParams overrides
+        /// one of the same name in the link, and only the first value of each repeated query
+        /// parameter is kept.
         /// </summary>
         private static AtomLink CreateLink(AtomLink atomLink, Dictionary<string, object> linkParams) {
             AtomLink link = null;
@@ -149,26 +154,24 @@ namespace Zaltatra.Forms.Client.Tests
                         queryString = queryString.Substring(1);
                     }
 
-                    Dictionary<string,Object> nameValuePairs = new Dictionary<string, object>();
+                    Dictionary<string,Object> nameValuePairs = new Dictionary<string, object>(linkParams);
 
-                    string[] elems = queryString.Split(new char[]{'&'});
+                    string[] elems = queryString.Split(new char[]{'&'}, StringSplitOptions.RemoveEmptyEntries);
                     foreach(string elem in elems){
                         // Splits at the first '=' only, so values that contain '=' stay whole. A
-                        // parameter with no '=' makes param[1] throw.
+                        // parameter with no '=' gets an empty value.
                         string[] param = elem.Split(new char[]{'='}, 2);
                         string name = param[0];
-                        string val = param[1];
+                        string val = param.Length > 1 ? param[1] : "";
                         if (!nameValuePairs.ContainsKey(name)) {
                             nameValuePairs[name] = val;
                         }
                     }
 
-                    if(nameValuePairs.Count > 0) {
-                        // The original query text is replaced inside the href string. Example:
-                        // a=1&b=2&a=3 becomes a=1&b=2.
-                        string newQueryString = url.Replace(queryString, BuildQueryString(nameValuePairs));
-                        link.HRef = new AtomUri(newQueryString);
-                    }
+                    // The original query text is replaced inside the href string, and a link with no
+                    // query gets one. Example: a=1&b=2&a=3 becomes a=1&b=2.
+                    string newQueryString = queryString.Length > 0 ? url.Replace(queryString, BuildQueryString(nameValuePairs)) : url + "?" + BuildQueryString(nameValuePairs);
+                    link.HRef = new AtomUri(newQueryString.TrimEnd('?'));
                }
            }
            return link;

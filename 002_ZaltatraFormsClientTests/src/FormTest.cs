@@ -448,9 +448,10 @@ namespace Zaltatra.Forms.Client.Tests
         public void TestSubmitFormUseInstance()
         {
             SubmissionEntry entryOut2 = null;
+            FormTypeEntry formType = null;
             try
             {
-                FormTypeEntry formType = TestApplication.FormTypeFeed.UploadAndInsertFormType(Constants.TEST_FORM_ZIP, true);
+                formType = TestApplication.FormTypeFeed.UploadAndInsertFormType(Constants.TEST_FORM_ZIP, true);
                 FormEntry instance = formType.CreateFormEntry();
                 Assert.IsFalse(instance.IsDirtyInstance);
                 // The instance is submitted without changes, so it must be clean before
@@ -461,6 +462,8 @@ namespace Zaltatra.Forms.Client.Tests
             {
                 if (entryOut2 != null)
                     entryOut2.Delete();
+                if (formType != null)
+                    formType.Delete();
             }
         }
 
@@ -573,8 +576,8 @@ namespace Zaltatra.Forms.Client.Tests
                     FormEntry instance = formType.CreateFormEntry(fs);
                     submission = instance.Submit();
                     String outFile = AtomTest.CreateFileName();
-                    FileStream outFileFs = File.Create(outFile);
-                    submission.PrintFormInstance(outFileFs);
+                    using (FileStream outFileFs = File.Create(outFile))
+                        submission.PrintFormInstance(outFileFs);
                 }
             }
             finally

@@ -280,9 +280,11 @@ namespace Zaltatra.Forms.Client.Tests
             Stream mediaStream = Service.QueryContent(formType.Content);
             Assert.IsNotNull(mediaStream);
 
-            StreamReader reader = new StreamReader(mediaStream);
-            String responseContent = reader.ReadToEnd();
-            Assert.IsFalse(String.IsNullOrEmpty(responseContent));
+            using (StreamReader reader = new StreamReader(mediaStream))
+            {
+                String responseContent = reader.ReadToEnd();
+                Assert.IsFalse(String.IsNullOrEmpty(responseContent));
+            }
         }
 
         [Test]
@@ -1143,8 +1145,8 @@ namespace Zaltatra.Forms.Client.Tests
         public void TestFormTypeEmbedLink()
         {
             AssertLink(TestFormType.FormTypeEmbedLink, "formtype");
-            Assert.IsTrue(TestFormType.FormTypeEditorEmbedLink.AbsoluteUri.Contains("/formtype/"), "Seems that the FormTypeEditorEmbedLink is returning a wrong url: " + TestFormType.FormTypeEditorEmbedLink.AbsoluteUri);
-            Assert.IsTrue(TestFormType.FormTypeEditorEmbedLink.AbsoluteUri.Contains("/embed"), "Seems that the FormTypeEditorEmbedLink is returning a wrong url: " + TestFormType.FormTypeEditorEmbedLink.AbsoluteUri);
+            Assert.IsTrue(TestFormType.FormTypeEmbedLink.AbsoluteUri.Contains("/formtype/"), "Seems that the FormTypeEmbedLink is returning a wrong url: " + TestFormType.FormTypeEmbedLink.AbsoluteUri);
+            Assert.IsTrue(TestFormType.FormTypeEmbedLink.AbsoluteUri.Contains("/embed"), "Seems that the FormTypeEmbedLink is returning a wrong url: " + TestFormType.FormTypeEmbedLink.AbsoluteUri);
         }
 
         [Test]
@@ -1317,7 +1319,7 @@ namespace Zaltatra.Forms.Client.Tests
 			
             Assert.IsNotNull(feed);
             Assert.IsNotNull(feed.Entries);
-            Assert.IsNotNull(feed.Entries.Count == 1);
+            Assert.AreEqual(1, feed.Entries.Count);
 
             TraceXml(feed);
 
@@ -1395,9 +1397,11 @@ namespace Zaltatra.Forms.Client.Tests
                 Stream mediaStream = Service.QueryContent(formType.Content);
                 Assert.IsNotNull(mediaStream);
 
-                StreamReader reader = new StreamReader(mediaStream);
-                String responseContent = reader.ReadToEnd();
-                Assert.IsFalse(String.IsNullOrEmpty(responseContent));
+                using (StreamReader reader = new StreamReader(mediaStream))
+                {
+                    String responseContent = reader.ReadToEnd();
+                    Assert.IsFalse(String.IsNullOrEmpty(responseContent));
+                }
             }
             finally
             {
@@ -1426,41 +1430,59 @@ namespace Zaltatra.Forms.Client.Tests
         public void TestCreateInstance()
         {
             FormTypeEntry formType = TestApplication.FormTypeFeed.UploadAndInsertFormType(Constants.FORMTYPE_ATOM_TEST_ZIP, true);
-            // The purchase order XML is sent as a single document part named "mydoc".
-            FileStream docStream = new FileStream(Constants.PURCHASE_ORDER_XML, FileMode.Open);
-            String url = formType.FormTypeLink.AbsoluteUri;
+            try
+            {
+                // The purchase order XML is sent as a single document part named "mydoc".
+                using (FileStream docStream = new FileStream(Constants.PURCHASE_ORDER_XML, FileMode.Open))
+                {
+                    String url = formType.FormTypeLink.AbsoluteUri;
 
-            MediaSource[] documents = new MediaSource[] {
-                new MediaFileSource(docStream, "mydoc", "application/xml")
-            };
-            // httpPost sends the documents to the form type link; each MediaSource becomes a named
-            // part of the request.
-            String response = Service.httpPost(url, null, documents);
+                    MediaSource[] documents = new MediaSource[] {
+                        new MediaFileSource(docStream, "mydoc", "application/xml")
+                    };
+                    // httpPost sends the documents to the form type link; each MediaSource becomes
+                    // a named part of the request.
+                    String response = Service.httpPost(url, null, documents);
 
-            Console.Error.WriteLine(response);
-            Console.Error.WriteLine();
+                    Console.Error.WriteLine(response);
+                    Console.Error.WriteLine();
+                }
+            }
+            finally
+            {
+                TearDownFormType(formType);
+            }
         }
 
         [Test]
         public void TestCreateInstanceTwoDocuments()
         {
             FormTypeEntry formType = TestApplication.FormTypeFeed.UploadAndInsertFormType(Constants.DATA_ISSUES_FORM, true);
-            FileStream appXmlStream = new FileStream(Constants.DATA_ISSUES_ZALTATRA_XML, FileMode.Open);
-            FileStream formXmlStream = new FileStream(Constants.DATA_ISSUES_IDATIX_XML, FileMode.Open);
-            FileStream signatureStream = new FileStream(Constants.DATA_ISSUES_SIG_TXT, FileMode.Open);
-            String url = formType.FormTypeLink.AbsoluteUri;
+            try
+            {
+                using (FileStream appXmlStream = new FileStream(Constants.DATA_ISSUES_ZALTATRA_XML, FileMode.Open))
+                using (FileStream formXmlStream = new FileStream(Constants.DATA_ISSUES_IDATIX_XML, FileMode.Open))
+                using (FileStream signatureStream = new FileStream(Constants.DATA_ISSUES_SIG_TXT, FileMode.Open))
+                {
+                    String url = formType.FormTypeLink.AbsoluteUri;
 
-            // Three parts are sent: two XML documents and a plain-text signature, each under the
-            // name the form expects.
-            MediaSource[] documents = new MediaSource[] {
-                new MediaFileSource(formXmlStream, "formXml", "application/xml"),
-                new MediaFileSource(appXmlStream, "getAppXml", "application/xml"),
-                new MediaFileSource(signatureStream, "ZaltatraSignatures", "text/plain")
-            };
-            String response = Service.httpPost(url, null, documents);
+                    // Three parts are sent: two XML documents and a plain-text signature, each
+                    // under the name the form expects.
+                    MediaSource[] documents = new MediaSource[] {
+                        new MediaFileSource(formXmlStream, "formXml", "application/xml"),
+                        new MediaFileSource(appXmlStream, "getAppXml", "application/xml"),
+                        new MediaFileSource(signatureStream, "ZaltatraSignatures", "text/plain")
+                    };
+                    String response = Service.httpPost(url, null, documents);
 
-            Console.Error.WriteLine(response);
-            Console.Error.WriteLine();
+                    Console.Error.WriteLine(response);
+                    Console.Error.WriteLine();
+                }
+            }
+            finally
+            {
+                TearDownFormType(formType);
+            }
         }
 
         [Test]

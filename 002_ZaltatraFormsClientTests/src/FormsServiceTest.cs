@@ -459,11 +459,11 @@ namespace Zaltatra.Forms.Client.Tests
                 FormTypeEntry fte3 = fte2.FindByTitle("Personal Info Flow - Schema");
                 if (fte3 != null)
                 {
-                    // These streams are closed only on the success path. An exception from
-                    // CreateFormEntry or Submit leaves both files open.
-                    FileStream stream = new FileStream(Path.Combine(Constants.RESOURCE_DIR,
+                    // These streams are closed on every path, also when CreateFormEntry or Submit
+                    // throws.
+                    using FileStream stream = new FileStream(Path.Combine(Constants.RESOURCE_DIR,
                                                                       "form_14293.xml"), FileMode.Open);
-                    FileStream stream2 = new FileStream(Path.Combine(Constants.RESOURCE_DIR,
+                    using FileStream stream2 = new FileStream(Path.Combine(Constants.RESOURCE_DIR,
                                                                        "flow_14293.xml"), FileMode.Open);
                     // Builds the entry from two parts: the flow XML labelled "flow" and the form
                     // XML labelled "form", both as text/xml.

@@ -139,8 +139,11 @@ namespace Zaltatra.Forms.Client.Tests
                 // not what it contains.
                 Stream resp = Service.QueryContent(se.Content);
                 Assert.IsNotNull(resp);
-                String xml = new StreamReader(resp).ReadToEnd();
-                Assert.IsNotNull(xml);
+                using (StreamReader reader = new StreamReader(resp))
+                {
+                    String xml = reader.ReadToEnd();
+                    Assert.IsNotNull(xml);
+                }
             } finally {
                 TearDownSchema(se);
             }

@@ -175,9 +175,12 @@ namespace Zaltatra.Forms.Client.Tests
                 Stream stream = Service.QueryContent(
                     entry.Content);
                 Assert.IsNotNull(stream);
-                string s = new StreamReader(stream).ReadToEnd();
-                Assert.IsNotNull(s);
-                Assert.IsFalse(string.IsNullOrEmpty(s));
+                using (StreamReader reader = new StreamReader(stream))
+                {
+                    string s = reader.ReadToEnd();
+                    Assert.IsNotNull(s);
+                    Assert.IsFalse(string.IsNullOrEmpty(s));
+                }
             }
             finally
             {
@@ -252,31 +255,37 @@ namespace Zaltatra.Forms.Client.Tests
             StyleFeed feed = TestUser.StyleFeed;
             Assert.NotNull(feed);
             StyleEntry style = feed.UploadStyle(Constants.TEST_STYLE, true);
-            feed = feed.Self;
-            foreach (var entry in feed.Entries)
+            try
             {
-                StyleEntry styleEntry = (StyleEntry)entry;
-                Assert.NotNull(styleEntry.OwnerId);
-                AtomContent content = styleEntry.Content;
-                Assert.NotNull(content);
-                Stream stream = Service.QueryContent(content);
-                Assert.IsNotNull(stream);
-                // Each content stream is disposed in the loop so that no connection stays open.
-                stream.Dispose();
-            }
+                feed = feed.Self;
+                foreach (var entry in feed.Entries)
+                {
+                    StyleEntry styleEntry = (StyleEntry)entry;
+                    Assert.NotNull(styleEntry.OwnerId);
+                    AtomContent content = styleEntry.Content;
+                    Assert.NotNull(content);
+                    Stream stream = Service.QueryContent(content);
+                    Assert.IsNotNull(stream);
+                    // Each content stream is disposed in the loop so that no connection stays open.
+                    stream.Dispose();
+                }
                 StyleQuery query = Service.CreateStyleQuery();
-            StyleFeed feed2 = Service.Query(query) as StyleFeed;
-            foreach (var entry in feed2.Entries)
-            {
-                var FormStyle = (StyleEntry)entry;
-                System.Console.Error.WriteLine("Theme: " + FormStyle.Title.Text);
+                StyleFeed feed2 = Service.Query(query) as StyleFeed;
+                foreach (var entry in feed2.Entries)
+                {
+                    var FormStyle = (StyleEntry)entry;
+                    System.Console.Error.WriteLine("Theme: " + FormStyle.Title.Text);
+                }
+                // The user's own feed and an unfiltered style query are expected to return the
+                // same number of entries, so the query must see exactly this user's styles.
+                Assert.AreEqual(feed.Entries.Count, feed2.Entries.Count);
             }
-            // The user's own feed and an unfiltered style query are expected to return the same
-            // number of entries, so the query must see exactly this user's styles.
-            Assert.AreEqual(feed.Entries.Count, feed2.Entries.Count);
-            // The upload is deleted only on success; a failed assertion above leaves it on the
-            // server, and the empty-feed checks in the upload/delete tests could then fail.
-            style.Delete();
+            finally
+            {
+                // The upload is deleted also when an assertion above fails, so the empty-feed
+                // checks in the upload/delete tests still find no style.
+                style.Delete();
+            }
         }
 
         [Test]

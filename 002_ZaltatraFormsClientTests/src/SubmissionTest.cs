@@ -107,7 +107,7 @@ namespace Zaltatra.Forms.Client.Tests
                 TraceXml( entry );
                 Assert.IsTrue( entry.ErrorExists );
 
-				TestFlowType.CancelFormInstance(formInstanceUri);
+				BadDocTestForm.CancelFormInstance(formInstanceUri);
             }
             finally
             {
@@ -497,7 +497,7 @@ namespace Zaltatra.Forms.Client.Tests
 
 			SubmissionQuery query = Service.CreateSubmissionQuery();
             query.Filters.Add("$name eq 'Test Form'");
-            query.OrderBy = "$revision asc'";
+            query.OrderBy = "$revision asc";
 
             SubmissionFeed feed = Service.Query( query );
             // The result is stored first and asserted only after cancellation, so the 5 instances
@@ -725,8 +725,8 @@ namespace Zaltatra.Forms.Client.Tests
 					FormEntry entry = formType.CreateFormEntry(data);
 					submission = entry.Submit();
 					string fileName = CreateFileName();
-					Stream stream = File.Create(fileName);
-					submission.PrintFormInstance(stream);
+					using (Stream stream = File.Create(fileName))
+						submission.PrintFormInstance(stream);
 				}
             }
             finally

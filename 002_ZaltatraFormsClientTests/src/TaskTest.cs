@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Text;
 
 using NUnit.Framework;
@@ -240,20 +241,20 @@ namespace Zaltatra.Forms.Client.Tests
 
 
                 FormEntry form = typeEntry.CreateFormEntry();
+                var before = TestUser.TaskFeed.Entries.Select(e => e.Id.Uri.ToString()).ToList();
                 form.Save();
 
-                // Takes the first entry, not the last, so with older tasks present this may delete
-                // a task this test did not create.
-                AtomEntry taskEntry = TestUser.TaskFeed.Entries[0];
+                // Takes the task that the save added, so older tasks of the user are left alone.
+                AtomEntry taskEntry = TestUser.TaskFeed.Entries.FirstOrDefault(e => !before.Contains(e.Id.Uri.ToString()));
 
                 Assert.IsNotNull(taskEntry, "A task was not created as result of save");
                 taskEntry.Delete();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Any exception from creating, saving or deleting fails the test; the original
-                // error is not reported.
-                Assert.IsFalse(true);
+                // Any exception from creating, saving or deleting fails the test, reporting the
+                // original error.
+                Assert.IsFalse(true, e.ToString());
             }
             finally
             {

@@ -224,7 +224,9 @@ namespace Zaltatra.Forms.Client.Tests
                 Assert.NotNull(feed);
                 Stream usersCsv = feed.GetUsersCsv();
                 Assert.NotNull(usersCsv);
-                String users = new StreamReader(usersCsv).ReadToEnd();
+                String users;
+                using (StreamReader reader = new StreamReader(usersCsv))
+                    users = reader.ReadToEnd();
                 Assert.IsFalse(string.IsNullOrEmpty(users));
                 Assert.IsTrue(users.Contains("user1_test"), "user1_test not found in read usersCsv");
                 Assert.IsTrue(users.Contains("user2_test"), "user2_test not found in read usersCsv");
