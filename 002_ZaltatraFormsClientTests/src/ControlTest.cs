@@ -154,6 +154,9 @@ namespace Zaltatra.Forms.Client.Tests
                 // and not only in the local copy.
                 control = control.Self;
                 Assert.AreEqual(control.Value, "TestValue");
+                // Quotes, a backslash and an apostrophe reach the server as they are.
+                control.Value = "Say \"hi\" to O'Neil \\o/";
+                Assert.AreEqual("Say \"hi\" to O'Neil \\o/", control.Self.Value);
             }
             finally
             {

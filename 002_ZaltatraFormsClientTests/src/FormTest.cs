@@ -523,11 +523,16 @@ namespace Zaltatra.Forms.Client.Tests
                 // as booleans.
                 Assert.AreEqual("false", state["hidelabel"]);
                 state["hidelabel"] = "true";
+                state["label"] = "Gr\u00fc\u00dfe & #1 100%";
                 // The modified dictionary must be assigned back so the change is sent and marks
                 // the control dirty.
                 control.State = state;
                 Assert.AreEqual("true", state["hidelabel"]);
                 Assert.IsTrue(control.IsDirty());
+                // The server keeps the state's text whole, and the inline content reads back as UTF-8.
+                ControlEntry stored = control.Self;
+                Assert.AreEqual("Gr\u00fc\u00dfe & #1 100%", stored.State["label"]);
+                StringAssert.Contains("Gr\u00fc\u00dfe", new StreamReader(Service.QueryContent(stored.Content)).ReadToEnd());
 
                 // retrieve the fresh instance and check the values.
                 instance = instance.Self;

@@ -1504,6 +1504,10 @@ namespace Zaltatra.Forms.Client.Tests
                 {
                     formType.PrintFormInstance(instanceUrl, output);
                 }
+                // The instance's address without its query prints as well.
+                MemoryStream pdf = new MemoryStream();
+                formType.PrintFormInstance(new Uri(instanceUrl.GetLeftPart(UriPartial.Path)), pdf);
+                Assert.IsTrue(pdf.Length > 0);
                 // The instance is cancelled after printing so that no open instance is left on the
                 // server.
                 formType.CancelFormInstance(instanceUrl);
@@ -1517,6 +1521,30 @@ namespace Zaltatra.Forms.Client.Tests
                     TearDownFormType(formType);
                 }
             }
+        }
+
+        [Test]
+        public void TestLinkParameters()
+        {
+            // Values already encoded in a link are sent encoded once, and a link without a query
+            // gets the parameters as its query.
+            NameValueCollection linkParams = new NameValueCollection();
+            linkParams.Add("y", "c d");
+            Assert.AreEqual("http://h/p?x=a%20b", Util.StripParameter("http://h/p?apikey=k&x=a%20b", "apikey"));
+            Assert.AreEqual("http://h/p?y=c+d&x=a+b", Util.SetParameters(new AtomLink("http://h/p?x=a%20b"), linkParams).HRef.ToString());
+            Assert.AreEqual("http://h/p?y=c+d", Util.SetParameters(new AtomLink("http://h/p"), linkParams).HRef.ToString());
+        }
+
+        [Test]
+        public void TestReadOnlyWithoutValueAttribute()
+        {
+            // The flag may come as the element's text; a flag without a value is not read-only.
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<fd:readOnly xmlns:fd='http://schemas.zaltatra.com/fdata/2008'>true</fd:readOnly>");
+            Assert.IsTrue(((FormTypeReadOnlyExtension)new FormTypeReadOnlyExtension().CreateInstance(doc.DocumentElement, null)).IsReadOnly);
+            FormTypeEntry entry = new FormTypeEntry();
+            ((FormTypeReadOnlyExtension)entry.FindExtension("readOnly", "http://schemas.zaltatra.com/fdata/2008")).Value = null;
+            Assert.IsFalse(entry.IsReadOnly);
         }
 
         [Test]

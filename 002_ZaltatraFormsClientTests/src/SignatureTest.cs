@@ -843,6 +843,29 @@ namespace Zaltatra.Forms.Client.Tests
         }
 
         [Test]
+        public void TestFormAttachmentsSameFileNameUsingFormEntryBuilderFAD()
+        {
+            ApplicationEntry appEntry = localUser.ApplicationFeed.UploadAndInsertApplication(ATTACHMENT_APP);
+            try
+            {
+                // Two ids with one file name: each attachment is kept under its own id.
+                FormEntryBuilder builder = new FormEntryBuilder(appEntry.FormTypeFeed.FindByTitle("AttachmentForm"));
+                builder.Attachment("upload", WET_SIGNED_FORM_SIGNATURE_SIGNATURE_PNG, "image/png");
+                builder.Attachment("photo", WET_SIGNED_FORM_SIGNATURE_SIGNATURE_PNG, "image/png");
+                builder.FormActionDocs(true);
+                List<string> names = new List<string>();
+                foreach (MultipartContentElement part in builder.CreateFormEntry().SubmitInstance())
+                    names.Add(part.Name);
+                CollectionAssert.Contains(names, FormEntryBuilder.SOURCE_ATTACHMENT + ":upload");
+                CollectionAssert.Contains(names, FormEntryBuilder.SOURCE_ATTACHMENT + ":photo");
+            }
+            finally
+            {
+                TearDownApplication(appEntry);
+            }
+        }
+
+        [Test]
         public void TestFlowMultipleAttachmentsUsingFormEntryBuilderFAD()
         {
             ApplicationEntry appEntry = localUser.ApplicationFeed.UploadAndInsertApplication(ATTACHMENT_APP);

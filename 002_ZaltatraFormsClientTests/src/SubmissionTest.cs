@@ -338,6 +338,29 @@ namespace Zaltatra.Forms.Client.Tests
 		}
 
 		[Test]
+		public void TestGetXmlMultiByteDocument()
+		{
+			// Three-byte characters past the 8192-byte read size, so some straddle two reads.
+			string xml = "<notes>" + new string('\u20ac', 3000) + "</notes>";
+			FormEntry form = new FormEntryBuilder(TestFormType).Document("notes", new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)), "text/xml", "notes.xml").CreateFormEntry();
+			SubmissionEntry entry = form.Submit();
+			List<string> documents = new List<string>();
+			foreach (AtomLink documentLink in entry.DocumentLinks)
+				documents.Add(entry.GetXml(documentLink));
+			CollectionAssert.Contains(documents, xml);
+		}
+
+		[Test]
+		public void TestParseMultipartWithLineFeeds()
+		{
+			// An empty field in a body with LF line ends is kept, and so are the parts after it.
+			IList<MultipartContentElement> parts = MultipartContentParser.Parse(
+				"--b\nContent-Disposition: form-data; name=\"a\"\n\n--b\nContent-Disposition: form-data; name=\"c\"\n\nx\n--b--\n", "--b");
+			Assert.AreEqual(2, parts.Count);
+			Assert.AreEqual("x", parts[1].DataPayload);
+		}
+
+		[Test]
         public void TestQuerySubmissionByCategory()
         {
 			NameValueCollection dataMap = null;
