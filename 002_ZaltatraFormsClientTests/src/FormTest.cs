@@ -529,7 +529,8 @@ namespace Zaltatra.Forms.Client.Tests
                 control.State = state;
                 Assert.AreEqual("true", state["hidelabel"]);
                 Assert.IsTrue(control.IsDirty());
-                // The server keeps the state's text whole, and the inline content reads back as UTF-8.
+                // The server keeps the state's text whole, and the inline content reads back as
+                // UTF-8.
                 ControlEntry stored = control.Self;
                 Assert.AreEqual("Gr\u00fc\u00dfe & #1 100%", stored.State["label"]);
                 StringAssert.Contains("Gr\u00fc\u00dfe", new StreamReader(Service.QueryContent(stored.Content)).ReadToEnd());
