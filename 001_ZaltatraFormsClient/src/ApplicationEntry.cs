@@ -339,7 +339,7 @@ namespace Zaltatra.Forms.Client
       }
       finally
       {
-        if (webResponse != null) ((IDisposable)webResponse).Dispose();
+        if (webResponse != null) webResponse.Dispose();
       }
       if (!bSuccess)
       {
@@ -372,19 +372,19 @@ namespace Zaltatra.Forms.Client
       // When no schema name is given, the file's base name is used. For example "orders.zip" gives
       // "orders".
       string schemaNameStr = (schemaName == null || schemaName.Length == 0) ? Path.GetFileNameWithoutExtension(fileName) : schemaName;
-      System.Text.StringBuilder content = new System.Text.StringBuilder("application/zip");
+      System.Text.StringBuilder contentType = new System.Text.StringBuilder("application/zip");
       if (rootXSDFileName != null && rootXSDFileName.Length > 0)
       {
         // Parameters are carried inside the content type string and are URL-encoded, so a ';' or
         // '=' in a name cannot break the parameter list.
-        content.Append(";rootXSDFile=");
+        contentType.Append(";rootXSDFile=");
         // encode to UTF-8
-        content.Append(System.Web.HttpUtility.UrlEncode(rootXSDFileName, System.Text.Encoding.UTF8));
+        contentType.Append(System.Web.HttpUtility.UrlEncode(rootXSDFileName, System.Text.Encoding.UTF8));
       }
-      content.Append(";schemaName=");
-      content.Append(System.Web.HttpUtility.UrlEncode(schemaNameStr, System.Text.Encoding.UTF8));
+      contentType.Append(";schemaName=");
+      contentType.Append(System.Web.HttpUtility.UrlEncode(schemaNameStr, System.Text.Encoding.UTF8));
       
-      MediaFileSource media = new MediaFileSource(fileName, content.ToString());
+      MediaFileSource media = new MediaFileSource(fileName, contentType.ToString());
       
       return SetUpSchema(media, schemaNameStr);
     }
@@ -401,9 +401,9 @@ namespace Zaltatra.Forms.Client
         throw new InvalidDataException("invalid file name for schema file");
       }
       string schemaNameStr = (schemaName == null || schemaName.Length == 0) ? Path.GetFileNameWithoutExtension(fileName) : schemaName;
-      string content = "application/xml;schemaName=" +
+      string contentType = "application/xml;schemaName=" +
         System.Web.HttpUtility.UrlEncode(schemaNameStr, System.Text.Encoding.UTF8);
-      MediaFileSource media = new MediaFileSource(fileName, content);
+      MediaFileSource media = new MediaFileSource(fileName, contentType);
       return SetUpSchema(media, schemaNameStr);
     }
 
@@ -421,11 +421,11 @@ namespace Zaltatra.Forms.Client
         throw new InvalidDataException("invalid schema name");
       }
       // SchemaFeed is null when the entry has no "schemas" link, and then CreateEntry throws.
-      SchemaFeed s = SchemaFeed;
-      SchemaEntry entry = (SchemaEntry)s.CreateEntry();
+      SchemaFeed schemaFeed = SchemaFeed;
+      SchemaEntry entry = schemaFeed.CreateEntry();
       entry.Title.Text = schemaName;
       entry.MediaSource = source;
-      entry = s.Insert(entry);
+      entry = schemaFeed.Insert(entry);
       return entry;
     }
     #endregion

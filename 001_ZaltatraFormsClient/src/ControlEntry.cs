@@ -89,7 +89,7 @@ namespace Zaltatra.Forms.Client
                 values.ForEach(
                     delegate(string item)
                     {
-                        sb.AppendFormat("{0}, ", item.ToString());
+                        sb.AppendFormat("{0}, ", item);
                     }
                 );
                 // Drops the trailing ", " after the last item; the count check above keeps this

@@ -107,8 +107,8 @@ namespace Zaltatra.Forms.Client
             }
             set
             {
-                string required = value.ToString().ToLower();
-                SetExtensionValue("readOnly", "http://schemas.zaltatra.com/fdata/2008", required);
+                string readOnly = value.ToString().ToLower();
+                SetExtensionValue("readOnly", "http://schemas.zaltatra.com/fdata/2008", readOnly);
             }
         }
 

@@ -59,7 +59,7 @@ namespace Zaltatra.Forms.Client
             get
             {
                 // Returns null when no service is attached or no owner id is set. The lookup
-                // itself goes through the static FormsService.GetApplication.
+                // itself goes through FormsService.GetApplication.
                 if (null == Service)
                 {
                     return null;

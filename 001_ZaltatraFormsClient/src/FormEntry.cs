@@ -300,7 +300,7 @@ namespace Zaltatra.Forms.Client
             // The entry must carry a text/html use link; the link is dereferenced without a null
             // check.
             AtomLink link = this.GetFormUseLink();
-            Uri uri = new Uri(link.AbsoluteUri.ToString(), UriKind.RelativeOrAbsolute);
+            Uri uri = new Uri(link.AbsoluteUri, UriKind.RelativeOrAbsolute);
             Util.SaveFormInstance(this.FormsService, uri);
         }
 
@@ -320,7 +320,7 @@ namespace Zaltatra.Forms.Client
             // The entry must carry a text/html use link; the link is dereferenced without a null
             // check.
             AtomLink link = this.GetFormUseLink();
-            Uri uri = new Uri(link.AbsoluteUri.ToString(), UriKind.RelativeOrAbsolute);
+            Uri uri = new Uri(link.AbsoluteUri, UriKind.RelativeOrAbsolute);
             Util.SubmitFormInstance(this.FormsService, uri, nextActivityTypeId);
             // The submission is looked up only after the submit request returns.
             string submissionId = ExtractSubmissionId();
@@ -339,7 +339,7 @@ namespace Zaltatra.Forms.Client
         public IList<MultipartContentElement> SubmitInstance(string nextActivityTypeId)
         {
             AtomLink link = this.GetFormUseLink();
-            Uri uri = new Uri(link.AbsoluteUri.ToString(), UriKind.RelativeOrAbsolute);
+            Uri uri = new Uri(link.AbsoluteUri, UriKind.RelativeOrAbsolute);
             return Util.SubmitFormInstance(this.FormsService, uri, nextActivityTypeId);
         }
 
@@ -359,7 +359,7 @@ namespace Zaltatra.Forms.Client
             // Edits go through the edit link, not the use link; the no-argument overload passes
             // finish as true.
             AtomLink link = this.GetFormEditLink();
-            Uri uri = new Uri(link.AbsoluteUri.ToString(), UriKind.RelativeOrAbsolute);
+            Uri uri = new Uri(link.AbsoluteUri, UriKind.RelativeOrAbsolute);
             Util.SubmitFormEditInstance(this.FormsService, uri, finish);
         }
 
@@ -369,7 +369,7 @@ namespace Zaltatra.Forms.Client
         public void Cancel()
         {
             AtomLink link = this.GetFormUseLink();
-            Uri uri = new Uri(link.AbsoluteUri.ToString(), UriKind.RelativeOrAbsolute);
+            Uri uri = new Uri(link.AbsoluteUri, UriKind.RelativeOrAbsolute);
             Util.CancelFormInstance(this.FormsService, uri);
         }
 

@@ -535,7 +535,7 @@ namespace Zaltatra.Forms.Client
             // name returns the type unchanged.
             if (filename != null && filename.Length > 0)
             {
-                return contentType = contentType + "; filename=" + filename;
+                return contentType + "; filename=" + filename;
             }
             return contentType;
         }

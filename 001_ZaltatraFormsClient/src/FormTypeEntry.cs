@@ -401,13 +401,13 @@ namespace Zaltatra.Forms.Client
         {
             if (Links != null && contentType != null)
             {
-                foreach (AtomLink l in Links)
+                foreach (AtomLink link in Links)
                 {
                     // Matches the content type without regard to case; links without a type are
                     // skipped.
-                    if (l.Rel == FormsConstants.REL_SNAPSHOT && l.Type != null && l.Type.ToLower() == contentType.ToLower())
+                    if (link.Rel == FormsConstants.REL_SNAPSHOT && link.Type != null && link.Type.ToLower() == contentType.ToLower())
                     {
-                        return l;
+                        return link;
                     }
                 }
             }
@@ -465,8 +465,7 @@ namespace Zaltatra.Forms.Client
         /// </summary>
         public FormEntry CreateEditingFormEntry()
         {
-            NameValueCollection paramList = null;
-            return CreateEditingFormEntry(paramList);
+            return CreateEditingFormEntry(null);
         }
 
         /// <summary>
@@ -496,7 +495,7 @@ namespace Zaltatra.Forms.Client
             linkParams.Add(FormsConstants.EditParameter,"true");
             Uri returnFormUri = CreateFormInstance(linkParams);
             string editFormId = Util.ExtractFormId(returnFormUri);
-            string queryUri = FormFeedLink.AbsoluteUri.ToString();
+            string queryUri = FormFeedLink.AbsoluteUri;
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"\?");
             // Replaces only the first "?" so the edit path segment lands between the feed path and
             // its query, for example ".../forms?x=1" becomes ".../forms/-/EDIT|FORM?x=1".
@@ -686,7 +685,7 @@ namespace Zaltatra.Forms.Client
             // This overrides the factory KeepAlive value set above, so requests always keep the
             // connection alive.
             webRequest.KeepAlive = true;
-            webRequest.Method = method.ToString();
+            webRequest.Method = method;
             webRequest.Credentials = CredentialCache.DefaultCredentials;
 
             return webRequest;

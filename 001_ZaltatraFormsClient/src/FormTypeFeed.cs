@@ -87,7 +87,7 @@ namespace Zaltatra.Forms.Client
             entry.MediaSource =  new MediaFileSource(
                     fileName, ApplicationFeed.MEDIA_SOURCE_TYPE + (!replace ? ";override=false" : ""));
             entry.OwnerId = OwnerId;
-           	entry = Insert(entry) as FormTypeEntry; 
+           	entry = Insert(entry); 
             return entry;
         }
 
@@ -184,7 +184,7 @@ namespace Zaltatra.Forms.Client
             // The new form type takes this feed's owner id.
             entry.OwnerId = OwnerId;
 
-            entry = Insert(entry) as FormTypeEntry;
+            entry = Insert(entry);
             return entry;
         }
 

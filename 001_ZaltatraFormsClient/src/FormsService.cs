@@ -368,8 +368,7 @@ namespace Zaltatra.Forms.Client
             // The token is base64 of "clientId:user:pwd". clientId is a fresh GUID for each
             // service instance, so two instances never send the same token for the same user.
             string concat = (clientId != null ? clientId + ":" : "") + user + ":" + pwd;
-            Byte[] encbuff = new Byte[concat.Length];
-            encbuff = Encoding.UTF8.GetBytes(concat);
+            Byte[] encbuff = Encoding.UTF8.GetBytes(concat);
             string encoded = Convert.ToBase64String(encbuff);
             base.SetAuthenticationToken(encoded);
         }
@@ -378,7 +377,6 @@ namespace Zaltatra.Forms.Client
         public void Logout()
         {
             userInfo = null;
-            ZaltatraRequestFactory factory = (RequestFactory as ZaltatraRequestFactory);
             // Logout posts to the unscoped root, not the tenant root.
             ZaltatraRequest request = RequestFactory.CreateRequest(GDataRequestType.Insert, new Uri(this.baseUri, "logout")) as ZaltatraRequest;
             try
@@ -822,7 +820,6 @@ namespace Zaltatra.Forms.Client
 
         protected AutoLoginUserInfo GetAutoLoginUserInfo(String tenantId)
         {
-            ZaltatraRequestFactory factory = (RequestFactory as ZaltatraRequestFactory);
             // The tenant's API root is queried with the freshly set credentials. Its response
             // yields the signed-in user's details.
             ZaltatraRequest request = RequestFactory.CreateRequest(GDataRequestType.Query, new Uri(baseUri, "tn/" + tenantId + "/api")) as ZaltatraRequest;

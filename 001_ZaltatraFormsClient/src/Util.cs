@@ -61,7 +61,7 @@ namespace Zaltatra.Forms.Client
                 }
                 linkParams.Add("_accept", "text/javascript");
             }
-            string url = atomLink.AbsoluteUri.ToString();
+            string url = atomLink.AbsoluteUri;
             // The apikey query parameter is removed from the link before any other parameters are
             // merged, so it is never sent in the request URL.
             atomLink.HRef = StripParameter(url, "apikey");
@@ -71,9 +71,7 @@ namespace Zaltatra.Forms.Client
                 // passed in is left with just the apikey removed.
                 atomLink = SetParameters(atomLink, linkParams);
             }
-            HttpWebRequest webRequest = null;
-            string furi = atomLink.AbsoluteUri;
-            webRequest = CreateWebRequest(service, furi, "POST");
+            HttpWebRequest webRequest = CreateWebRequest(service, atomLink.AbsoluteUri, "POST");
 
             if (embed)
             {
@@ -547,7 +545,7 @@ namespace Zaltatra.Forms.Client
         internal static string ClickControl(FormsService service, AtomLink atomLink)
         {
             string state = "{'clicked':'true'}";
-            string url = atomLink.AbsoluteUri.ToString();
+            string url = atomLink.AbsoluteUri;
             atomLink.HRef = StripParameter(url, "apikey");
 
             Uri newUri = new Uri(atomLink.AbsoluteUri);
@@ -556,11 +554,8 @@ namespace Zaltatra.Forms.Client
             {
                 sep = "?";
             }
-            // Converting to UTF-8 and back returns the same string, so the state JSON goes into
-            // the URI without URL encoding.
-            byte[] encbuff = Encoding.UTF8.GetBytes(state);  
-            string encodedStr = Encoding.UTF8.GetString(encbuff);
-            newUri = new Uri(string.Format("{0}{1}_method=put&state={2}", newUri.AbsoluteUri, sep, encodedStr));
+            // The state JSON goes into the URI without URL encoding.
+            newUri = new Uri(string.Format("{0}{1}_method=put&state={2}", newUri.AbsoluteUri, sep, state));
 
             var webRequest = CreateWebRequest(service, newUri.AbsoluteUri, "POST");
             return ExecuteWebRequest(webRequest);
@@ -595,7 +590,7 @@ namespace Zaltatra.Forms.Client
                 throw new ArgumentNullException("atomLink");
             }
 
-            string url = atomLink.AbsoluteUri.ToString();
+            string url = atomLink.AbsoluteUri;
             atomLink.HRef = StripParameter(url, "apikey");
 
             Uri newUri = new Uri(atomLink.AbsoluteUri);
@@ -674,7 +669,7 @@ namespace Zaltatra.Forms.Client
                 throw new ArgumentNullException("atomLink");
             }
 
-            string url = atomLink.AbsoluteUri.ToString();
+            string url = atomLink.AbsoluteUri;
             atomLink.HRef = StripParameter(url, "apikey");
             Uri newUri = new Uri(atomLink.AbsoluteUri);
             string sep = "&";
@@ -775,8 +770,7 @@ namespace Zaltatra.Forms.Client
                 return url.Substring(0, index);
             }
             // Kept values are already URL-encoded in the URL, so they are written back unchanged.
-            string params_ = GetQueryParameters(dict, false);
-            return url.Substring(0, index + 1) + params_;
+            return url.Substring(0, index + 1) + GetQueryParameters(dict, false);
         }
 
         /// <summary>
@@ -860,7 +854,7 @@ namespace Zaltatra.Forms.Client
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(newUri.AbsoluteUri);
             request.Credentials = CredentialCache.DefaultCredentials;
-            request.CookieContainer = (CookieContainer)factory.Cookies;
+            request.CookieContainer = factory.Cookies;
             request.KeepAlive = factory.KeepAlive;
             request.UserAgent = "Zaltatra/formsAPI (.Net) 6.3";
             // Redirects are not followed, so callers see 302 and 303 responses directly; the
@@ -875,7 +869,7 @@ namespace Zaltatra.Forms.Client
             }
             if (factory.Proxy != null)
             {
-                request.Proxy = (IWebProxy)factory.Proxy;
+                request.Proxy = factory.Proxy;
             }
             return request;
         }
@@ -935,9 +929,9 @@ namespace Zaltatra.Forms.Client
                         // The boundary is taken from the second parameter of the Content-Type
                         // header, with "--" added in front. This expects a header like
                         // "multipart/form-data; boundary=X".
-                        string[] temp1 = response.ContentType.Split(';');
-                        string[] temp2 = temp1[1].Split(new char[] { '=' }, 2);
-                        string boundary = "--" + temp2[1];
+                        string[] contentTypeParts = response.ContentType.Split(';');
+                        string[] boundaryParameter = contentTypeParts[1].Split(new char[] { '=' }, 2);
+                        string boundary = "--" + boundaryParameter[1];
 
                         return MultipartContentParser.Parse(ret, boundary);
                     }
@@ -1120,9 +1114,9 @@ namespace Zaltatra.Forms.Client
             }
 
             // Clone collection of parameters 
-            NameValueCollection tempNams = new NameValueCollection(linkParams);
+            NameValueCollection mergedParams = new NameValueCollection(linkParams);
 
-            AtomLink l = new AtomLink(atomLink.Type, atomLink.Rel);
+            AtomLink newLink = new AtomLink(atomLink.Type, atomLink.Rel);
             var url = atomLink.HRef.ToString();
             UriBuilder builder = new UriBuilder(atomLink.AbsoluteUri);
             string query = builder.Query;
@@ -1143,21 +1137,21 @@ namespace Zaltatra.Forms.Client
                     string value = pair.Length > 1 ? HttpUtility.UrlDecode(pair[1], Encoding.UTF8) : string.Empty;
                     // A parameter passed by the caller overrides one of the same name already in
                     // the link. Link parameters the caller did not pass are kept.
-                    if (tempNams.Get(name) == null)
+                    if (mergedParams.Get(name) == null)
                     {
-                        tempNams[name] = value;
+                        mergedParams[name] = value;
                     }
                 }
-                if (tempNams.Count > 0)
+                if (mergedParams.Count > 0)
                 {
                     // The old query text is replaced wherever it occurs in the href string; a link
                     // with no query gets one. The returned link has only Rel, Type and HRef.
-                    string newSpec = query.Length > 0 ? url.Replace(query, BuildQueryString(tempNams, true)) : url + "?" + BuildQueryString(tempNams, true);
-                    l.HRef = new AtomUri(newSpec);
+                    string newSpec = query.Length > 0 ? url.Replace(query, BuildQueryString(mergedParams, true)) : url + "?" + BuildQueryString(mergedParams, true);
+                    newLink.HRef = new AtomUri(newSpec);
                 }
             }
 
-            return l;
+            return newLink;
         }
     }
 }
