@@ -294,10 +294,10 @@ namespace Zaltatra.Forms.Client.Tests
 
                 Assert.IsTrue(feed.Entries.Count > 0);
 
-                FormTypeEntry eId = feed.FindById(entry.Id);
-                Assert.IsNotNull(eId);
-                Assert.AreNotSame(eId, entry);
-                Assert.AreEqual(eId.Id, entry.Id);
+                FormTypeEntry foundEntry = feed.FindById(entry.Id);
+                Assert.IsNotNull(foundEntry);
+                Assert.AreNotSame(foundEntry, entry);
+                Assert.AreEqual(foundEntry.Id, entry.Id);
 
                 foreach (AtomEntry formTypeEntry in feed.Entries)
                 {
@@ -332,10 +332,10 @@ namespace Zaltatra.Forms.Client.Tests
 
                 Assert.IsTrue(feed.Entries.Count > 0);
 
-                FormTypeEntry eId = feed.FindById(entry.Id);
-                Assert.IsNotNull(eId);
-                Assert.AreNotSame(eId, entry);
-                Assert.AreEqual(eId.Id, entry.Id);
+                FormTypeEntry foundEntry = feed.FindById(entry.Id);
+                Assert.IsNotNull(foundEntry);
+                Assert.AreNotSame(foundEntry, entry);
+                Assert.AreEqual(foundEntry.Id, entry.Id);
 
                 foreach (AtomEntry formTypeEntry in feed.Entries)
                 {
@@ -368,10 +368,10 @@ namespace Zaltatra.Forms.Client.Tests
                 TraceXml(entry);
                 Assert.IsTrue(feed.Entries.Count > 0);
 
-                SchemaEntry eId = feed.FindById(entry.Id);
-                Assert.IsNotNull(eId);
-                Assert.AreNotSame(eId, entry);
-                Assert.AreEqual(eId.Id, entry.Id);
+                SchemaEntry foundEntry = feed.FindById(entry.Id);
+                Assert.IsNotNull(foundEntry);
+                Assert.AreNotSame(foundEntry, entry);
+                Assert.AreEqual(foundEntry.Id, entry.Id);
 
                 foreach (AtomEntry schemaEntry in feed.Entries)
                 {

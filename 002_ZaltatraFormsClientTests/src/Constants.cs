@@ -17,8 +17,7 @@ namespace Zaltatra.Forms.Client.Tests
         public const String BASE_URL = "http://localhost:8082";
 
         /// <summary>
-        /// Accounts on the default test domain. The tests sign in only as TEST1_USR, whose user
-        /// name is the part before '@'.
+        /// Accounts on the default test domain. A user name is the part before '@'.
         /// </summary>
         public const String ADMIN_USR = "admin@test.com";
         public const String ADMIN_PWD = "admin";
@@ -28,8 +27,7 @@ namespace Zaltatra.Forms.Client.Tests
         public const String TEST2_PWD = "test2";
 
         /// <summary>
-        /// Accounts for the second domain. They mirror the default ones but are not used in the
-        /// tests shown.
+        /// Accounts for the second domain. They mirror the default ones.
         /// </summary>
         public const String ADMIN_DSM_USR = "admin@testDSM.com";
         public const String ADMIN_DSM_PWD = "admin";

@@ -105,17 +105,17 @@ namespace Zaltatra.Forms.Client.Tests
             FormTypeEntry typeEntry = null;
             try
             {
-                List<String> activityTypes = new List<string>();
+                List<String> docTypeTitles = new List<string>();
                 typeEntry = TestApplication.FormTypeFeed.UploadAndInsertFormType(Constants.TEST_FORM_ZIP, true);
-                DocumentTypeFeed typeDocTypesFeed = (DocumentTypeFeed)typeEntry.DocumentTypeFeed;
+                DocumentTypeFeed typeDocTypesFeed = typeEntry.DocumentTypeFeed;
 
                 // Titles are collected without duplicates so the count can be compared with the
                 // feed after the inserts.
                 foreach (DocumentTypeEntry typeEntryDocType in typeDocTypesFeed)
                 {
-                    if (!activityTypes.Contains(typeEntryDocType.Title.Text))
+                    if (!docTypeTitles.Contains(typeEntryDocType.Title.Text))
                     {
-                        activityTypes.Add(typeEntryDocType.Title.Text);
+                        docTypeTitles.Add(typeEntryDocType.Title.Text);
                     }
                 }
 
@@ -129,16 +129,16 @@ namespace Zaltatra.Forms.Client.Tests
                     // not counted twice.
                     DocumentTypeEntry documentType = typeDocTypesFeed.CreateEntry(poEntryDocType);
                     newEntry = typeDocTypesFeed.Insert(documentType);
-                    if (!activityTypes.Contains(newEntry.Title.Text))
+                    if (!docTypeTitles.Contains(newEntry.Title.Text))
                     {
-                        activityTypes.Add(newEntry.Title.Text);
+                        docTypeTitles.Add(newEntry.Title.Text);
                     }
                 }
 
                 // Reloads the feed so the count reflects the server after all inserts.
                 typeDocTypesFeed = typeEntry.DocumentTypeFeed;
 
-                Assert.IsTrue(typeDocTypesFeed.Entries.Count == activityTypes.Count);
+                Assert.IsTrue(typeDocTypesFeed.Entries.Count == docTypeTitles.Count);
                 foreach (DocumentTypeEntry documentType in typeDocTypesFeed.Entries)
                 {
                     Boolean formActivityType = documentType.Title.Text.Contains("#form");

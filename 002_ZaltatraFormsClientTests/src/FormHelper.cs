@@ -170,8 +170,8 @@ namespace Zaltatra.Forms.Client.Tests
 
                     // The original query text is replaced inside the href string, and a link with no
                     // query gets one. Example: a=1&b=2&a=3 becomes a=1&b=2.
-                    string newQueryString = queryString.Length > 0 ? url.Replace(queryString, BuildQueryString(nameValuePairs)) : url + "?" + BuildQueryString(nameValuePairs);
-                    link.HRef = new AtomUri(newQueryString.TrimEnd('?'));
+                    string newHref = queryString.Length > 0 ? url.Replace(queryString, BuildQueryString(nameValuePairs)) : url + "?" + BuildQueryString(nameValuePairs);
+                    link.HRef = new AtomUri(newHref.TrimEnd('?'));
                }
            }
            return link;

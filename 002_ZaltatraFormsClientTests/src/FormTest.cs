@@ -296,8 +296,8 @@ namespace Zaltatra.Forms.Client.Tests
                 Assert.AreEqual("TestB", control.Value);
 
                 // Printing only has to succeed; the output file is not inspected.
-                string inFile = AtomTest.CreateFileName();
-                using (FileStream fs = File.Create(inFile))
+                string outFile = AtomTest.CreateFileName();
+                using (FileStream fs = File.Create(outFile))
                 {
                     instance.PrintFormInstance(fs);
                 }
@@ -329,8 +329,8 @@ namespace Zaltatra.Forms.Client.Tests
                     Assert.IsNotNull(control);
                     Assert.AreEqual(control.Value, "TestB");
 
-                    string inFile = AtomTest.CreateFileName();
-                    using (FileStream fs1 = File.Create(inFile))
+                    string outFile = AtomTest.CreateFileName();
+                    using (FileStream fs1 = File.Create(outFile))
                     {
                         instance.PrintFormInstance(fs1);
                     }
@@ -381,8 +381,8 @@ namespace Zaltatra.Forms.Client.Tests
                     Assert.AreEqual(control2.Value, "6/21/2013, 4:01 PM");
                     SubmissionEntry entry = instance.Submit();
                     Assert.NotNull(entry);
-                    string inFile = AtomTest.CreateFileName();
-                    using (FileStream fs1 = File.Create(inFile))
+                    string outFile = AtomTest.CreateFileName();
+                    using (FileStream fs1 = File.Create(outFile))
                     {
                         entry.PrintFormInstance(fs1);
                     }
@@ -417,11 +417,10 @@ namespace Zaltatra.Forms.Client.Tests
                 Assert.IsTrue(feed.Entries.Count > 0);
                 FormTypeEntry type = feed.FindByTitle("POST to services/yanf");
                 Assert.IsNotNull(type);
-                FormTypeEntry ft = type;
                 // The names customer and form are the part names the service uses to route each
                 // document; the expected control values come from these two files.
-                MediaSource[] stream = new MediaSource[2] { new MediaFileSource(customer,"customer","application/xml"), new MediaFileSource(main,"form","application/xml") };
-                FormEntry instance = ft.CreateFormEntry(null, stream);
+                MediaSource[] sources = new MediaSource[2] { new MediaFileSource(customer,"customer","application/xml"), new MediaFileSource(main,"form","application/xml") };
+                FormEntry instance = type.CreateFormEntry(null, sources);
                 Assert.IsNotNull(instance);
                 ControlEntry control = instance.FindControlEntry("firstname");
                 Assert.IsNotNull(control);
@@ -609,10 +608,10 @@ namespace Zaltatra.Forms.Client.Tests
             Assert.IsTrue(newCount == count + 1);
 
             AtomLink link = form.GetFormUseLink();
-            Uri l = new Uri(link.AbsoluteUri.ToString(), UriKind.RelativeOrAbsolute);
+            Uri formUseUri = new Uri(link.AbsoluteUri, UriKind.RelativeOrAbsolute);
             // The form id is taken from the use link, so the saved form has to be reachable by
             // that id.
-            string formId = Util.ExtractFormId(l);
+            string formId = Util.ExtractFormId(formUseUri);
             FormEntry newform = Service.GetForm(formId);
             Assert.IsNotNull(newform);
 		}
@@ -629,8 +628,8 @@ namespace Zaltatra.Forms.Client.Tests
 		    Assert.IsTrue(newCount == count + 1);
 
             AtomLink link = flow.GetFormUseLink();
-            Uri l = new Uri(link.AbsoluteUri.ToString(), UriKind.RelativeOrAbsolute);
-            string formId = Util.ExtractFormId(l);
+            Uri formUseUri = new Uri(link.AbsoluteUri, UriKind.RelativeOrAbsolute);
+            string formId = Util.ExtractFormId(formUseUri);
             FormEntry newflow = Service.GetForm(formId);
             Assert.IsNotNull(newflow);
         }

@@ -1312,8 +1312,8 @@ namespace Zaltatra.Forms.Client.Tests
             NameValueCollection data = null;
             // A null data collection creates an empty instance; the returned URL then names it for
             // submit and cancel.
-            Uri embedURL = TestFormType.CreateFormInstance(data);
-            TestFormType.SubmitFormInstance(embedURL);
+            Uri instanceUrl = TestFormType.CreateFormInstance(data);
+            TestFormType.SubmitFormInstance(instanceUrl);
 
             SubmissionFeed feed = TestFormType.SubmissionFeed;
 			
@@ -1324,7 +1324,7 @@ namespace Zaltatra.Forms.Client.Tests
             TraceXml(feed);
 
             // The instance is cancelled after the submission feed is read.
-            TestFormType.CancelFormInstance(embedURL);
+            TestFormType.CancelFormInstance(instanceUrl);
         }
 
 

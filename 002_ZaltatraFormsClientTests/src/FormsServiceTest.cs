@@ -96,9 +96,9 @@ namespace Zaltatra.Forms.Client.Tests
 
                 // FindByTitle depends on the uploaded application keeping the title "Application
                 // 0". Form 1 is then looked up inside it.
-                ApplicationEntry entry = (ApplicationEntry)af0.FindByTitle("Application 0");
+                ApplicationEntry entry = af0.FindByTitle("Application 0");
 
-                FormTypeEntry fte1 = (FormTypeEntry)entry.FormTypeFeed.FindByTitle("Form 1");
+                FormTypeEntry fte1 = entry.FormTypeFeed.FindByTitle("Form 1");
 
                 {
                     string s = fte1.FormTypeEditorLink.AbsoluteUri;
@@ -183,9 +183,9 @@ namespace Zaltatra.Forms.Client.Tests
                 ApplicationQuery appquery = service.CreateApplicationQuery(null);
                 ApplicationFeed af0 = service.Query(appquery);
 
-                ApplicationEntry entry = (ApplicationEntry)af0.FindByTitle("Application 0");
+                ApplicationEntry entry = af0.FindByTitle("Application 0");
 
-                FormTypeEntry fte1 = (FormTypeEntry)entry.FormTypeFeed.FindByTitle("Form 1");
+                FormTypeEntry fte1 = entry.FormTypeFeed.FindByTitle("Form 1");
 
                {
                     string s = fte1.FormTypeEditorLink.AbsoluteUri;
@@ -202,37 +202,37 @@ namespace Zaltatra.Forms.Client.Tests
                 NameValueCollection cparams = new NameValueCollection();
                 // The _data parameter pre-fills the TextArea3 field of the new instance.
                 cparams.Add("_data", "{TextArea3:TestTestTest}");
-                Uri fformInstanceURI = fte1.CreateFormInstance(cparams);
-                Assert.NotNull(fformInstanceURI);
+                Uri formInstanceUri = fte1.CreateFormInstance(cparams);
+                Assert.NotNull(formInstanceUri);
                 // The instance URI has to carry an API key, so it can be opened without the
                 // service's login.
-                Assert.IsTrue(fformInstanceURI.AbsoluteUri.Contains("apikey="));
+                Assert.IsTrue(formInstanceUri.AbsoluteUri.Contains("apikey="));
 
                 {
-                    string s = fformInstanceURI.AbsoluteUri;
+                    string s = formInstanceUri.AbsoluteUri;
                 }
 
                 // Fetching the instance confirms that the URI resolves. The body is only checked
                 // for null.
-                string s2 = service.httpGet(fformInstanceURI.ToString());
+                string s2 = service.httpGet(formInstanceUri.ToString());
                 Assert.NotNull(s2);
 
-                string feedXML = Util.GetInstanceState(service, fformInstanceURI);
+                string instanceState = Util.GetInstanceState(service, formInstanceUri);
 
                 // The form id is taken from the instance URI so the same form can be loaded as a
                 // FormEntry and its use link read.
-                string formid = Util.ExtractFormId(fformInstanceURI);
+                string formid = Util.ExtractFormId(formInstanceUri);
 
-                FormEntry feButtonURL = service.GetForm(formid);
-                AtomLink alink = feButtonURL.GetFormUseLink();
-                System.Uri uriButtonState = new System.Uri(alink.AbsoluteUri.ToString(), System.UriKind.RelativeOrAbsolute);
+                FormEntry form = service.GetForm(formid);
+                AtomLink alink = form.GetFormUseLink();
+                System.Uri formUseUri = new System.Uri(alink.AbsoluteUri, System.UriKind.RelativeOrAbsolute);
 
                 {
-                    string s = uriButtonState.AbsoluteUri;
+                    string s = formUseUri.AbsoluteUri;
                 }
 
                 {
-                    string s = feButtonURL.SelfLink.AbsoluteUri;
+                    string s = form.SelfLink.AbsoluteUri;
                 }
 
             }
@@ -452,11 +452,11 @@ namespace Zaltatra.Forms.Client.Tests
 
                 // Flow types are read from a separate feed. If the flow title is not found, the
                 // alternate path is skipped without failing.
-                FormTypeFeed fte2 = ae.FlowTypeFeed;
+                FormTypeFeed flowTypeFeed = ae.FlowTypeFeed;
 
-                Assert.IsNotNull(fte2);
+                Assert.IsNotNull(flowTypeFeed);
 
-                FormTypeEntry fte3 = fte2.FindByTitle("Personal Info Flow - Schema");
+                FormTypeEntry fte3 = flowTypeFeed.FindByTitle("Personal Info Flow - Schema");
                 if (fte3 != null)
                 {
                     // These streams are closed on every path, also when CreateFormEntry or Submit
@@ -467,7 +467,7 @@ namespace Zaltatra.Forms.Client.Tests
                                                                        "flow_14293.xml"), FileMode.Open);
                     // Builds the entry from two parts: the flow XML labelled "flow" and the form
                     // XML labelled "form", both as text/xml.
-                    FormEntry feEndpointAlt = (FormEntry)fte3.CreateFormEntry(null, new MediaFileSource(stream2, "flow", "text/xml"), new MediaFileSource(stream, "form", "text/xml"));
+                    FormEntry feEndpointAlt = fte3.CreateFormEntry(null, new MediaFileSource(stream2, "flow", "text/xml"), new MediaFileSource(stream, "form", "text/xml"));
                     SubmissionEntry fseEndpointAlt = feEndpointAlt.Submit();
                     if (fseEndpointAlt == null)
                     {

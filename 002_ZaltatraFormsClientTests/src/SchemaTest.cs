@@ -53,7 +53,6 @@ namespace Zaltatra.Forms.Client.Tests
                 SchemaEntry entry = Service.GetSchema(se.Id.Uri.ToString());
                 Assert.IsNotNull(entry);
                 TraceXml(entry);
-                // The ids are compared by reference with ==, not by Equals.
                 Assert.IsTrue(entry.Id.Uri == se.Id.Uri);
             } finally {
                 if (se != null) {
@@ -90,10 +89,10 @@ namespace Zaltatra.Forms.Client.Tests
                 Assert.IsTrue(entry.Id.Uri == se.Id.Uri);
                 
                 String ownerId = entry.OwnerId;
-                String test = TestApplication.Id.Uri.ToString();
+                String applicationId = TestApplication.Id.Uri.ToString();
                 // A schema set up through the test application must have that application's id as
                 // its owner.
-                Assert.AreEqual(ownerId, test);
+                Assert.AreEqual(ownerId, applicationId);
                 Assert.IsFalse(entry.IsSystem);
             } finally {
                 if (se != null) {

@@ -170,7 +170,7 @@ namespace Zaltatra.Forms.Client.Tests
                         fnd.FormTypeFeed.FindByTitle("WetSignedSection");
 
                 ControlTypeEntry ctlEntry = 
-                        (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("Details");
+                        formEntry.ControlTypeFeed.FindByTitle("Details");
                 // Control ids are the part of the entry URI before the first '!'; Split always
                 // returns at least one element, so index 0 is the whole URI when no '!' occurs.
                 string ctlID = ctlEntry.Id.Uri.ToString().Split('!')[0];
@@ -215,7 +215,7 @@ namespace Zaltatra.Forms.Client.Tests
                 fnd.FormTypeFeed.FindByTitle("WetSignedSection");
 
             ControlTypeEntry ctlEntry = 
-                (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("Details");
+                formEntry.ControlTypeFeed.FindByTitle("Details");
             string ctlID = 
                 ctlEntry.Id.Uri.ToString().Split('!')[0];
 
@@ -261,7 +261,7 @@ namespace Zaltatra.Forms.Client.Tests
                     fnd.FormTypeFeed.FindByTitle("WetSignedForm");
 
                 ControlTypeEntry ctlEntry = 
-                    (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("Signature");
+                    formEntry.ControlTypeFeed.FindByTitle("Signature");
                 string ctlID = 
                     ctlEntry.Id.Uri.ToString().Split('!')[0];
 
@@ -302,7 +302,7 @@ namespace Zaltatra.Forms.Client.Tests
                 fnd.FormTypeFeed.FindByTitle("WetSignedForm");
 
             ControlTypeEntry ctlEntry = 
-                (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("Signature");
+                formEntry.ControlTypeFeed.FindByTitle("Signature");
             string ctlID = 
                 ctlEntry.Id.Uri.ToString().Split('!')[0];
 
@@ -335,7 +335,7 @@ namespace Zaltatra.Forms.Client.Tests
                 fnd.FormTypeFeed.FindByTitle("WetSignedForm");
 
             ControlTypeEntry ctlEntry = 
-                (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("Signature");
+                formEntry.ControlTypeFeed.FindByTitle("Signature");
             string ctlID = 
                 ctlEntry.Id.Uri.ToString().Split('!')[0];
 
@@ -363,7 +363,6 @@ namespace Zaltatra.Forms.Client.Tests
             MultipartContentElement element = rsp[0];
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.LoadXml(element.DataPayload);
-            XmlNode node = xmldoc.DocumentElement.ChildNodes[0];
             // The first two child elements of the returned document must hold the Name and
             // Description values set above, in that order, so reordering the form's fields breaks
             // these asserts.
@@ -385,7 +384,7 @@ namespace Zaltatra.Forms.Client.Tests
                 fnd.FormTypeFeed.FindByTitle("WetSignedForm");
 
             ControlTypeEntry ctlEntry =
-                (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("Signature");
+                formEntry.ControlTypeFeed.FindByTitle("Signature");
             string ctlID =
                 ctlEntry.Id.Uri.ToString().Split('!')[0];
 
@@ -401,13 +400,13 @@ namespace Zaltatra.Forms.Client.Tests
 
             // The _formActionUrl value must come back in the query string of the created instance
             // URI. A URI without '?' has no query, so the test fails at once.
-            string tmp = uri.AbsoluteUri.ToString();
-            int idx = tmp.IndexOf('?');
+            string instanceUri = uri.AbsoluteUri;
+            int idx = instanceUri.IndexOf('?');
             if (idx < 0)
             {
                 Assert.False(true);
             }
-            string query = tmp.Substring(idx + 1);
+            string query = instanceUri.Substring(idx + 1);
             string[] pairs = query.Split('&');
             bool params_found = false;
             foreach (string pair in pairs)
@@ -444,7 +443,7 @@ namespace Zaltatra.Forms.Client.Tests
                 fnd.FormTypeFeed.FindByTitle("WetSignedForm");
 
             ControlTypeEntry ctlEntry =
-                (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("Signature");
+                formEntry.ControlTypeFeed.FindByTitle("Signature");
             string ctlID =
                 ctlEntry.Id.Uri.ToString().Split('!')[0];
 
@@ -460,13 +459,13 @@ namespace Zaltatra.Forms.Client.Tests
 
             Uri uri = builder.CreateFormInstance();
 
-            string tmp = uri.AbsoluteUri.ToString();
-            int idx = tmp.IndexOf('?');
+            string instanceUri = uri.AbsoluteUri;
+            int idx = instanceUri.IndexOf('?');
             if (idx < 0)
             {
                 Assert.False(true);
             }
-            string query = tmp.Substring(idx + 1);
+            string query = instanceUri.Substring(idx + 1);
             string[] pairs = query.Split('&');
             bool params_found = false;
             foreach (string pair in pairs)
@@ -630,15 +629,15 @@ namespace Zaltatra.Forms.Client.Tests
                     appEntry.FormTypeFeed.FindByTitle("MultDigSigSectionForm");
 
                 ControlTypeEntry ctlEntrySec1 =
-                    (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("SignatureSection1");
+                    formEntry.ControlTypeFeed.FindByTitle("SignatureSection1");
                 string ctlIdSec1 = ctlEntrySec1.Id.Uri.ToString().Split('!')[0];
 
                 ControlTypeEntry ctlEntrySec3Emb =
-                    (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("Section3Emb");
+                    formEntry.ControlTypeFeed.FindByTitle("Section3Emb");
                 string ctlIdSec3Emb = ctlEntrySec3Emb.Id.Uri.ToString().Split('!')[0];
 
                 ControlTypeEntry ctlEntrySigM =
-                    (ControlTypeEntry)formEntry.ControlTypeFeed.FindByTitle("FormSig");
+                    formEntry.ControlTypeFeed.FindByTitle("FormSig");
                 string ctlIdSigM = ctlEntrySigM.Id.Uri.ToString().Split('!')[0];
 
                 FormEntryBuilder builder = new FormEntryBuilder(formEntry);
@@ -684,7 +683,7 @@ namespace Zaltatra.Forms.Client.Tests
                     fnd.FormTypeFeed.FindByTitle("WetSignedSection");
 
                 ControlTypeEntry ctlEntry =
-                    (ControlTypeEntry)originalFormEntry.ControlTypeFeed.FindByTitle("Details");
+                    originalFormEntry.ControlTypeFeed.FindByTitle("Details");
                 string ctlID = ctlEntry.Id.Uri.ToString().Split('!')[0];
 
                 // We have to change the visiblity of the flow so that this secondary user
@@ -737,7 +736,7 @@ namespace Zaltatra.Forms.Client.Tests
                 Assert.NotNull(fe);
 
                 AtomLink urlLink = fe.GetFormUseLink();
-                Uri landingUri = new Uri(urlLink.AbsoluteUri.ToString(), UriKind.RelativeOrAbsolute);
+                Uri landingUri = new Uri(urlLink.AbsoluteUri, UriKind.RelativeOrAbsolute);
                 Assert.NotNull(landingUri);
 
                 string instance = landingUri.AbsoluteUri;

@@ -464,7 +464,6 @@ namespace Zaltatra.Forms.Client.Tests
             {
                 for (int i = 0; i < nextFeed.Entries.Count; i++)
                 {
-                    SubmissionEntry entry = nextFeed.Entries[i] as SubmissionEntry;
                     entryCount++;
                 }
                 feedCount++;

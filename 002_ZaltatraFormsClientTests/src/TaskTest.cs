@@ -95,7 +95,7 @@ namespace Zaltatra.Forms.Client.Tests
                 // and both are checked before teardown.
                 if (ue.ApplicationFeed != null)
                 {
-                    ApplicationEntry ae = (ApplicationEntry)ue.ApplicationFeed.FindByTitle("TestSubmitApproveWorkflow");
+                    ApplicationEntry ae = ue.ApplicationFeed.FindByTitle("TestSubmitApproveWorkflow");
                     if (ae != null)
                     {
                         TearDownApplication(ae);
@@ -161,7 +161,7 @@ namespace Zaltatra.Forms.Client.Tests
 
                 if (ue.ApplicationFeed != null)
                 {
-                    ApplicationEntry ae = (ApplicationEntry)ue.ApplicationFeed.FindByTitle("TestSubmitApproveWorkflow");
+                    ApplicationEntry ae = ue.ApplicationFeed.FindByTitle("TestSubmitApproveWorkflow");
                     if (ae != null)
                     {
                         TearDownApplication(ae);
@@ -326,7 +326,7 @@ namespace Zaltatra.Forms.Client.Tests
 
                 if (ue.ApplicationFeed != null)
                 {
-                    ApplicationEntry ae = (ApplicationEntry)ue.ApplicationFeed.FindByTitle("TestSubmitApproveWorkflow");
+                    ApplicationEntry ae = ue.ApplicationFeed.FindByTitle("TestSubmitApproveWorkflow");
                     if (ae != null)
                     {
                         TearDownApplication(ae);

@@ -45,7 +45,7 @@ namespace Zaltatra.Forms.Client.Tests
             Assert.IsNotNull(feed.Entries);
             Assert.IsTrue(feed.Entries.Count > 0);
 
-            UserEntry found = (UserEntry)feed.FindById(TestUser.Id);
+            UserEntry found = feed.FindById(TestUser.Id);
             Assert.IsNotNull(found);
             // The entry from the feed must be a new object equal by id, not the cached TestUser
             // instance.
@@ -81,7 +81,7 @@ namespace Zaltatra.Forms.Client.Tests
 
                 Assert.IsTrue(feed.Entries.Count > 0);
 
-                ApplicationEntry found = (ApplicationEntry)feed.FindById(testApp.Id);
+                ApplicationEntry found = feed.FindById(testApp.Id);
                 Assert.IsNotNull(found);
                 Assert.AreNotSame(found, testApp);
                 Assert.AreEqual(found.Id, testApp.Id);
@@ -111,7 +111,7 @@ namespace Zaltatra.Forms.Client.Tests
 
             UserFeed feed = Service.Query(query);
 
-            UserEntry user = (UserEntry)feed.CreateEntry();
+            UserEntry user = feed.CreateEntry();
 
             feed.Insert(user);
         }
