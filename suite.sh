@@ -8,5 +8,5 @@ mono stubs/ZaltatraServer/bin/Debug/net48/ZaltatraServer.exe >server.log 2>&1 &
 server=$!
 trap 'kill $server' EXIT
 for i in $(seq 100); do (exec 3<>/dev/tcp/localhost/8082) 2>/dev/null && break; sleep 0.1; done
-cd 002_ZaltatraFormsClientTests/bin/Debug/net48
+cd Zaltatra.Forms.Client.Tests/bin/Debug/net48
 nunit-console -nologo -noshadow Zaltatra.Forms.Client.Tests.dll "$@"
