@@ -120,8 +120,10 @@ namespace Google.GData.Client
 
     public class MediaFileSource : MediaSource
     {
+        // The file is shared for writing too, so a source that is never sent (and so never
+        // closed) does not stop the file being opened again before the collector closes it.
         public MediaFileSource(string fileName, string contentType)
-            : base(File.OpenRead(fileName), Path.GetFileName(fileName), contentType) { }
+            : base(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Path.GetFileName(fileName), contentType) { }
 
         public MediaFileSource(Stream data, string name, string contentType) : base(data, name, contentType) { }
     }
