@@ -112,7 +112,7 @@ namespace Google.GData.Client
         /// <summary>Sent as given, with its parameters (override, schemaName, rootXSDFile).</summary>
         public string ContentType { get; private set; }
 
-        public Stream Data
+        public virtual Stream Data
         {
             get { return data; }
         }
@@ -120,11 +120,21 @@ namespace Google.GData.Client
 
     public class MediaFileSource : MediaSource
     {
-        // The file is shared for writing too, so a source that is never sent (and so never
-        // closed) does not stop the file being opened again before the collector closes it.
+        private readonly string fileName;
+
+        // The file is opened only when its data is read for sending, so a source that is never
+        // sent holds no open file.
         public MediaFileSource(string fileName, string contentType)
-            : base(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Path.GetFileName(fileName), contentType) { }
+            : base(null, Path.GetFileName(fileName), contentType)
+        {
+            this.fileName = fileName;
+        }
 
         public MediaFileSource(Stream data, string name, string contentType) : base(data, name, contentType) { }
+
+        public override Stream Data
+        {
+            get { return fileName != null ? File.OpenRead(fileName) : base.Data; }
+        }
     }
 }
